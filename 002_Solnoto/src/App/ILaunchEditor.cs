@@ -1,0 +1,7 @@
+namespace Solnoto.App
+{
+    interface ILaunchEditor
+    {
+        void Editor(string fileName, string fileID);
+    }
+}

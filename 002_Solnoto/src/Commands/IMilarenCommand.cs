@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Linq;
+
+namespace Solnoto.Commands
+{
+    interface IMilarenCommand
+    {
+        string Execute(JObject rawJsonCommandRequest);
+    }
+}

@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Linq;
+
+namespace Solnoto.Commands
+{
+    interface IMilarenCommandFactory
+    {
+        IMilarenCommand GetFor(JObject request);
+    }
+}

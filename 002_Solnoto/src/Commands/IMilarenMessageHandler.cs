@@ -1,0 +1,7 @@
+namespace Solnoto.Commands
+{
+    interface IMilarenMessageHandler
+    {
+        string Handle(string command);
+    }
+}

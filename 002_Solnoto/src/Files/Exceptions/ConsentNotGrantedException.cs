@@ -1,0 +1,11 @@
+using System;
+
+namespace Solnoto.Files.Exceptions
+{
+    public class ConsentNotGrantedException : Exception
+    {
+        public ConsentNotGrantedException()
+        {
+        }
+    }
+}

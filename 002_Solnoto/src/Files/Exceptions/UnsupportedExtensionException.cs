@@ -1,0 +1,11 @@
+using System;
+
+namespace Solnoto.Files.Exceptions
+{
+    class UnsupportedExtensionException : Exception
+    {
+        public UnsupportedExtensionException(string message) : base(message)
+        {
+        }
+    }
+}

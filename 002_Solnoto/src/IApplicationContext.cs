@@ -1,0 +1,12 @@
+using SimpleInjector;
+using Solnoto.App;
+
+namespace Solnoto
+{
+    interface IApplicationContext
+    {
+        string ApplicationDocumentsPath { get; }
+
+        void Initialize();
+    }
+}

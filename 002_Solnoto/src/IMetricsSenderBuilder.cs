@@ -1,0 +1,9 @@
+using Milaren.Metrics.Reporter;
+
+namespace Solnoto
+{
+    public interface IMetricsSenderBuilder
+    {
+        IMetricsSender Build();
+    }
+}

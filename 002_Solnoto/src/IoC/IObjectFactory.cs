@@ -1,0 +1,13 @@
+using System;
+using SimpleInjector;
+
+namespace Solnoto.IoC
+{
+    public interface IObjectFactory
+    {
+        T GetInstance<T>()
+            where T : class;
+
+        object GetInstance(Type type);
+    }
+}

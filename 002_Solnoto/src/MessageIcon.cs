@@ -1,0 +1,7 @@
+namespace Solnoto {
+    public enum MessageIcon {
+        Error,
+        Information,
+        Warning
+    }
+}

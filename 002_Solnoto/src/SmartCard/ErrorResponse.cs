@@ -1,0 +1,11 @@
+namespace Solnoto.SmartCard
+{
+    public class ErrorResponse : Response
+    {
+        public string errorMessage
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solnoto.SmartCard
+{
+    public class Identity
+    {
+        public string certificate
+        {
+            get;
+            set;
+        }
+    }
+}

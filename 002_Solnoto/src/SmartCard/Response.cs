@@ -1,0 +1,6 @@
+namespace Solnoto.SmartCard
+{
+    public class Response
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solnoto.SmartCard
+{
+    internal class SignHashResponse : Response
+    {
+        public string signatureValue
+        {
+            get;
+            set;
+        }
+    }
+}

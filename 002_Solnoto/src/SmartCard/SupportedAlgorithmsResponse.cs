@@ -1,0 +1,11 @@
+namespace Solnoto.SmartCard
+{
+    internal class SupportedAlgorithmsResponse : Response
+    {
+        public Algorithm[] algorithms
+        {
+            get;
+            set;
+        }
+    }
+}

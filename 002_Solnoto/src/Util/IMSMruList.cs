@@ -1,0 +1,7 @@
+namespace Solnoto.Util
+{
+    internal interface IMSMruList
+    {
+        void DeleteMru(string fileName);
+    }
+}

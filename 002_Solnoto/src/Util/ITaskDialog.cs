@@ -1,0 +1,7 @@
+namespace Solnoto.Util
+{
+    internal interface ITaskDialog
+    {
+        bool IsPlatformSupported { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorvaVia.Abstractions
+{
+    public interface INetworkState
+    {
+        bool GetIsInternetConnectionAvailable();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace NorvaVia.Abstractions
+{
+    public interface ISystemTime
+    {
+        DateTimeOffset Now();
+    }
+}

@@ -1,0 +1,35 @@
+using NorvaVia.Abstractions;
+using Solnoto;
+using System.ServiceProcess;
+
+namespace NorvaVia.Services.PerMachine
+{ 
+    public class LocalComServerServiceStatusLogger : IService
+    {
+        public void Start()
+        {
+            CheckForLocalComServer();
+        }
+
+        public void Stop()
+        {
+            
+        }
+
+        private static bool CheckForLocalComServer()
+        {
+            bool isRunning;
+            using (var controller = new ServiceController("Milaren Local Com Service"))
+            {
+                isRunning = controller.Status == ServiceControllerStatus.Running;
+            }
+
+            if (!isRunning)
+            {
+                Logging.Log("Milaren Local Com Windows Service is stopped on Admin install", Logging.LogLevel.Warning);
+            }
+
+            return isRunning;
+        }
+    }
+}

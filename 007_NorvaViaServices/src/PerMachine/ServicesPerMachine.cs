@@ -1,0 +1,27 @@
+using NorvaVia.Abstractions;
+using NorvaVia.Services.Common;
+using System;
+using System.Collections.Generic;
+
+namespace NorvaVia.Services.PerMachine
+{
+    public class ServicesPerMachine : IServices
+    {
+        private IEnumerable<Type> services;
+
+        public ServicesPerMachine()
+        {
+            services = new Type[]
+            {
+                typeof(LocalComServerServiceStatusLogger),
+                typeof(PipeServerStarter),
+                typeof(MetricsService),
+            };
+        }
+
+        public IEnumerable<Type> GetServices()
+        {
+            return services;
+        }
+    }
+}

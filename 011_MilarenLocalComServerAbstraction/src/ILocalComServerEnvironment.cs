@@ -1,0 +1,21 @@
+namespace Milaren.LocalComServer.Abstractions
+{
+    using Microsoft.Win32;
+    using System.Collections.Generic;
+    using BenignUtilities = Milaren.Utilities.Util;
+
+    public interface ILocalComServerEnvironment
+    {
+        RegistryHive RegistryHive { get; }
+
+        BenignUtilities.RegistryUtilities RegistryUtilities { get; }
+
+        string GetFolderPath(LocalComServerFolder folder);
+
+        bool GetDebugLoggingEnabled(out int value);
+
+        bool SetDebugLoggingEnabled(bool value);
+
+        bool GetAllowedDomains(out IEnumerable<string> value);
+    }
+}

@@ -1,0 +1,13 @@
+namespace Milaren.LocalComServer.Abstractions
+{
+    using System;
+
+    [Serializable]
+    public enum LocalComServerFolder
+    {
+        DnsWarningSystemApplication,
+        DnsWarningSystemData,
+        LogFiles,
+        ComLogFiles,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Milaren.LocalComServer.Abstractions
+{
+    using System;
+
+    [Serializable]
+    public enum LocalComServerRegistryValueName
+    {
+        DebugLoggingEnabled,
+        AllowedDomains
+    }
+}

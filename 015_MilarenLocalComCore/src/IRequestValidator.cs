@@ -1,0 +1,7 @@
+using HttpServer;
+
+namespace Milaren.LocalComCore {
+  public interface IRequestValidator {
+    void Validate(IHttpRequest request);
+  }
+}

@@ -1,0 +1,6 @@
+namespace Milaren.LocalComCore.Interop {
+  internal enum WinTrustDataRevocationChecks : uint {
+    None,
+    WholeChain
+  }
+}

@@ -1,0 +1,9 @@
+namespace Milaren.LocalComCore.Interop {
+  internal enum WinTrustDataStateAction : uint {
+    Ignore,
+    Verify,
+    Close,
+    AutoCache,
+    AutoCacheFlush
+  }
+}

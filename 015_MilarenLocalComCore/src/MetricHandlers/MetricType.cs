@@ -1,0 +1,11 @@
+namespace Milaren.LocalComCore.MetricHandlers 
+{
+  public enum MetricType 
+  {
+    OpenWithInvalidOrigin,
+    ComServerStart,
+    UpgradeServiceStarted,
+    BadRequest,
+    PrivateNetworkValidationRequest
+  }
+}
