@@ -22,7 +22,7 @@ namespace NorvaVia.Api.V2
         /// <summary>
         /// Static, so one reader serves every lookup; it is created when the class is first used.
         /// </summary>
-        private static RegistryUtilities registryUtilities = new RegistryUtilities();
+        private static RegistryUtilities registryUtilities = new RegistryUtilities(Microsoft.Win32.RegistryHive.CurrentUser);
 
         public NorvaViaClientInfo(string clientId, string clientSecret, string authenticationNetworkDomain, string contentNetworkDomain, string uploadNetworkDomain, bool isPerMachine)
             : base(clientId, clientSecret, authenticationNetworkDomain, contentNetworkDomain, uploadNetworkDomain)
@@ -67,7 +67,7 @@ namespace NorvaVia.Api.V2
             string authenticationBaseUrl;
             // The registry wins only when the read reports success and yields a non-empty string;
             // otherwise the config value is returned, which may itself be null.
-            if (registryUtilities.GetValue(environment.GetRegistryValuePath(NorvaViaRegistryValueName.AuthenticationBaseUrl), out authenticationBaseUrl) && !String.IsNullOrEmpty(authenticationBaseUrl))
+            if (environment.GetRegistryValue(NorvaViaRegistryValueName.AltAuthenticationBaseUrl, out authenticationBaseUrl) && !String.IsNullOrEmpty(authenticationBaseUrl))
             {
                 return authenticationBaseUrl;
             }
@@ -78,7 +78,7 @@ namespace NorvaVia.Api.V2
         private static string GetContentBaseUrl(INorvaViaEnvironment environment, string defaultContentBaseUrl)
         {
             string contentBaseUrl;
-            if (registryUtilities.GetValue(environment.GetRegistryValuePath(NorvaViaRegistryValueName.ContentBaseUrl), out contentBaseUrl) && !String.IsNullOrEmpty(contentBaseUrl))
+            if (environment.GetRegistryValue(NorvaViaRegistryValueName.AltContentBaseUrl, out contentBaseUrl) && !String.IsNullOrEmpty(contentBaseUrl))
             {
                 return contentBaseUrl;
             }
@@ -89,7 +89,7 @@ namespace NorvaVia.Api.V2
         private static string GetUploadBaseUrl(INorvaViaEnvironment environment, string defaultUploadBaseUrl)
         {
             string uploadBaseUrl;
-            if (registryUtilities.GetValue(environment.GetRegistryValuePath(NorvaViaRegistryValueName.UploadBaseUrl), out uploadBaseUrl) && !String.IsNullOrEmpty(uploadBaseUrl))
+            if (environment.GetRegistryValue(NorvaViaRegistryValueName.AltUploadBaseUrl, out uploadBaseUrl) && !String.IsNullOrEmpty(uploadBaseUrl))
             {
                 return uploadBaseUrl;
             }

@@ -149,7 +149,7 @@ namespace NorvaVia.Api.V2
                 retryWithNewFileName = false;
 
                 string newFileName = null;
-                MilarenPreflightCheck preflightCheck;
+                MilarenPreflight preflightCheck;
                 try
                 {
                     // The index PreflightNewCopy settles on is not passed back. Suppose it tries
@@ -166,11 +166,11 @@ namespace NorvaVia.Api.V2
                     {
                         if (milarenException.MilarenExceptionObject.Code == AccessDeniedInsufficientPermissions)
                         {
-                            return NewCopyResult.AccessDeniedInsufficientPermissions;
+                            return NewCopyResult.InsufficientPermissions;
                         }
                         if (milarenException.MilarenExceptionObject.Code == StorageLimitExceeded)
                         {
-                            return NewCopyResult.StorageLimitExceeded;
+                            return NewCopyResult.NotEnoughSpace;
                         }
                         if (milarenException.MilarenExceptionObject.Code == FileSizeLimitExceeded)
                         {
@@ -178,7 +178,7 @@ namespace NorvaVia.Api.V2
                         }
                         else
                         {
-                            return NewCopyResult.GeneralFailure;
+                            return NewCopyResult.Forbidden;
                         }
                     }
 
@@ -187,11 +187,11 @@ namespace NorvaVia.Api.V2
                     {
                         if (milarenException.MilarenExceptionObject.Code == Trashed)
                         {
-                            return NewCopyResult.TrashedFileFolder;
+                            return NewCopyResult.Trashed;
                         }
                         else
                         {
-                            return NewCopyResult.FileFolderNotFound;
+                            return NewCopyResult.NotFound;
                         }
                     }
 
@@ -201,7 +201,7 @@ namespace NorvaVia.Api.V2
                     {
                         if (milarenException.MilarenExceptionObject.Code == ItemNameTooLong)
                         {
-                            return NewCopyResult.ItemNameTooLong;
+                            return NewCopyResult.FileNameTooLong;
                         }
                         else
                         {
@@ -214,7 +214,7 @@ namespace NorvaVia.Api.V2
                     // Unauthorized. Other statuses are wrapped and thrown.
                     if (milarenException.MilarenExceptionObject.Status == 401)
                     {
-                        return NewCopyResult.WrongAuthToken;
+                        return NewCopyResult.Unauthorized;
                     }
                     else
                     {
@@ -257,15 +257,15 @@ namespace NorvaVia.Api.V2
                             {
                                 if (e.MilarenExceptionObject.Code == AccessDeniedInsufficientPermissions)
                                 {
-                                    return NewCopyResult.AccessDeniedInsufficientPermissions;
+                                    return NewCopyResult.InsufficientPermissions;
                                 }
                                 if (e.MilarenExceptionObject.Code == StorageLimitExceeded)
                                 {
-                                    return NewCopyResult.StorageLimitExceeded;
+                                    return NewCopyResult.NotEnoughSpace;
                                 }
                                 else
                                 {
-                                    return NewCopyResult.GeneralFailure;
+                                    return NewCopyResult.Forbidden;
                                 }
                             }
 
@@ -273,11 +273,11 @@ namespace NorvaVia.Api.V2
                             {
                                 if (e.MilarenExceptionObject.Code == Trashed)
                                 {
-                                    return NewCopyResult.TrashedFileFolder;
+                                    return NewCopyResult.Trashed;
                                 }
                                 else
                                 {
-                                    return NewCopyResult.FileFolderNotFound;
+                                    return NewCopyResult.NotFound;
                                 }
                             }
 
@@ -311,7 +311,7 @@ namespace NorvaVia.Api.V2
             // session's token as it was.
             fileSession.SetToken(null);
 
-            return NewCopyResult.Success;
+            return NewCopyResult.OK;
         }
 
         /// <summary>
@@ -378,11 +378,11 @@ namespace NorvaVia.Api.V2
                             case HttpStatusCode.NotFound:
                                 if (milarenExceptionObject != null && milarenExceptionObject.Code == Trashed)
                                 {
-                                    return DownloadResult.INTERNAL_TRASHED_ITEM;
+                                    return DownloadResult.Trashed;
                                 }
                                 else
                                 {
-                                    return DownloadResult.INTERNAL_NOT_FOUND;
+                                    return DownloadResult.NotFound;
                                 }
                             // A 403 with the locked or permissions code gets its own result. Any
                             // other code, or a body that would not parse, gives the general
@@ -392,18 +392,18 @@ namespace NorvaVia.Api.V2
                                 {
                                     if (milarenExceptionObject.Code == AccessDeniedItemLocked)
                                     {
-                                        return DownloadResult.INTERNAL_ACCESS_DENIED_ITEM_LOCKED;
+                                        return DownloadResult.FileLocked;
                                     }
                                     if (milarenExceptionObject.Code == AccessDeniedInsufficientPermissions)
                                     {
-                                        return DownloadResult.INTERNAL_ACCESS_DENIED_INSUFFICIENT_PERMISSIONS;
+                                        return DownloadResult.InsufficientPermissions;
                                     }
                                 }
 
-                                return DownloadResult.INTERNAL_ACCESS_DENIED;
+                                return DownloadResult.Forbidden;
                             // The body is not looked at; the status alone is enough.
                             case HttpStatusCode.Unauthorized:
-                                return DownloadResult.UNAUTHORIZED;
+                                return DownloadResult.Unauthorized;
                         }
                     }
                 }
@@ -414,7 +414,7 @@ namespace NorvaVia.Api.V2
                 throw aggregateException.InnerException.InnerException;
             }
 
-            return DownloadResult.SUCCESS;
+            return DownloadResult.OK;
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace NorvaVia.Api.V2
 
             var length = fileSession.GetFileLength(filePath);
             IMilarenResponse<bool> success;
-            MilarenPreflightCheck preflightCheck;
+            MilarenPreflight preflightCheck;
 
             try
             {
@@ -448,7 +448,7 @@ namespace NorvaVia.Api.V2
             // unsuccessful response falls to GeneralFailure.
             if ((success != null) && (success.StatusCode == System.Net.HttpStatusCode.Unauthorized))
             {
-                return UploadNewVersionResult.WrongAuthToken;
+                return UploadNewVersionResult.Unauthorized;
             }
             else if ((success != null) && success.Success)
             {
@@ -478,11 +478,11 @@ namespace NorvaVia.Api.V2
                 // Read only after Wait has completed without a fault, so Result neither blocks nor
                 // throws here.
                 file = task.Result.ResponseObject;
-                return UploadNewVersionResult.Success;
+                return UploadNewVersionResult.OK;
             }
             else
             {
-                return UploadNewVersionResult.GeneralFailure;
+                return UploadNewVersionResult.Forbidden;
             }
         }
 
@@ -526,35 +526,35 @@ namespace NorvaVia.Api.V2
             {
                 if (milarenException.MilarenExceptionObject.Code == Trashed)
                 {
-                    return UploadNewVersionResult.TrashedFileFolder;
+                    return UploadNewVersionResult.Trashed;
                 }
-                return UploadNewVersionResult.FileFolderNotFound;
+                return UploadNewVersionResult.NotFound;
             }
 
             if (milarenException.MilarenExceptionObject.Status == 403)
             {
                 if (milarenException.MilarenExceptionObject.Code == AccessDeniedItemLocked)
                 {
-                    return UploadNewVersionResult.AccessDeniedItemLocked;
+                    return UploadNewVersionResult.FileLocked;
                 }
                 if (milarenException.MilarenExceptionObject.Code == AccessDeniedInsufficientPermissions)
                 {
-                    return UploadNewVersionResult.AccessDeniedInsufficientPermissions;
+                    return UploadNewVersionResult.InsufficientPermissions;
                 }
                 if (milarenException.MilarenExceptionObject.Code == StorageLimitExceeded)
                 {
-                    return UploadNewVersionResult.StorageLimitExceeded;
+                    return UploadNewVersionResult.NotEnoughSpace;
                 }
                 if (milarenException.MilarenExceptionObject.Code == FileSizeLimitExceeded)
                 {
                     return UploadNewVersionResult.FileSizeLimitExceeded;
                 }
-                return UploadNewVersionResult.GeneralFailure;
+                return UploadNewVersionResult.Forbidden;
             }
 
             if (milarenException.MilarenExceptionObject.Status == 401)
             {
-                return UploadNewVersionResult.WrongAuthToken;
+                return UploadNewVersionResult.Unauthorized;
             }
 
             if (milarenException.MilarenExceptionObject.Status == 400)
@@ -573,7 +573,7 @@ namespace NorvaVia.Api.V2
         /// folder until a preflight succeeds, then returns that name. preflightResult holds the
         /// check from the successful call.
         /// </summary>
-        private string PreflightNewCopy(FileSession fileSession, IMilarenV2 milarenV2, string destination, string fileName, long length, int startIndex, out MilarenPreflightCheck preflightResult)
+        private string PreflightNewCopy(FileSession fileSession, IMilarenV2 milarenV2, string destination, string fileName, long length, int startIndex, out MilarenPreflight preflightResult)
         {
             // Set before the loop so the out value is defined even if the first preflight throws.
             preflightResult = null;

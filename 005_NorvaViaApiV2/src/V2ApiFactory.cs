@@ -8,6 +8,7 @@
 using System.Collections.Generic;
 
 using NorvaVia.Abstractions;
+using Milaren.FileSharing;
 using Milaren.FileSharing.Providers.V2;
 using Milaren.Utilities.Configuration;
 using Milaren.Utilities.IO;
@@ -16,12 +17,12 @@ using Newtonsoft.Json.Linq;
 
 namespace NorvaVia.Api.V2
 {
-    public class V2ApiFactory :
-        IApiFacadeFactory
+    public class FileSessionFactory :
+        IFileSessionFactory
     {
         private readonly IMilarenV2Factory milarenV2Factory;
         private readonly V2ClientInfo clientInfo;
-        private readonly Dictionary<string, V2Api> cache = new Dictionary<string, V2Api>();
+        private readonly Dictionary<string, FileSession> cache = new Dictionary<string, FileSession>();
 
         /// <summary>
         /// Always written together with cache, so every cached file ID also has an entry here,
@@ -29,9 +30,9 @@ namespace NorvaVia.Api.V2
         /// </summary>
         private readonly Dictionary<string, string> lastUsedAuthCodes = new Dictionary<string, string>();
 
-        public V2ApiFactory(INorvaViaEnvironment environment, IConfigurationManagerWrapper configurationManagerWrapper, IMilarenV2Factory milarenV2Factory, IClientInfoFactory clientFactory)
+        public FileSessionFactory(INorvaViaEnvironment environment, IConfigurationManagerWrapper configurationManagerWrapper, IRestClientFactory restClientFactory, IClientInfoFactory clientFactory)
         {
-            this.milarenV2Factory = milarenV2Factory;
+            this.milarenV2Factory = new MilarenV2Factory(restClientFactory, environment);
             this.clientInfo = clientFactory.Create(environment, configurationManagerWrapper);
         }
 
@@ -49,7 +50,7 @@ namespace NorvaVia.Api.V2
         /// <param name="fileIOManagerFactory">Factory of IO manager factories for a legacy file result</param>
         /// <param name="sharedLink">File's shared link, if available</param>
         /// <returns>File's API facade instance</returns>
-        public virtual IApiFacade GetServiceInstance(string fileId, string uniqueId, IIOManagerFactory fileIOManagerFactory, string sharedLink = null)
+        public virtual FileSession GetServiceInstance(string fileId, string uniqueId, IIOManagerFactory fileIOManagerFactory, string sharedLink = null, string sharedAccessCode = null)
         {
             // The cache is keyed by file ID alone, and a hit is returned as is: this call's unique
             // ID, IO manager factory and shared link are ignored.
@@ -58,7 +59,7 @@ namespace NorvaVia.Api.V2
                 return this.cache[fileId];
             }
 
-            V2Api api = new V2Api(this.milarenV2Factory.Create(clientInfo, true), fileId, uniqueId, sharedLink, fileIOManagerFactory);
+            FileSession api = new FileSession(this.milarenV2Factory.Create(clientInfo, true), fileId, uniqueId, sharedLink, fileIOManagerFactory, sharedAccessCode);
             this.cache[fileId] = api;
             // An empty code means a later parameter-based call with any non-empty auth code sees a
             // change and refreshes tokens.
@@ -79,16 +80,17 @@ namespace NorvaVia.Api.V2
         /// <param name="parameters">Parameters from protocol handler</param>
         /// <param name="uniqueFileId">Unique file id</param>
         /// <returns>File's API facade instance</returns>
-        public virtual IApiFacade GetServiceInstance(string fileId, JObject parameters, string uniqueFileId)
+        public virtual FileSession GetServiceInstance(string fileId, JObject parameters, string uniqueFileId)
         {
             // The auth_code property must be present. A shared_link that is absent or empty
             // becomes null.
             string authCode = parameters["auth_code"].ToString();
             string sharedLink = string.IsNullOrEmpty(parameters.Value<string>("shared_link")) ? null : parameters["shared_link"].ToString();
+            string sharedAccessCode = string.IsNullOrEmpty(parameters.Value<string>("shared_access_code")) ? null : parameters["shared_access_code"].ToString();
 
             if (cache.ContainsKey(fileId))
             {
-                V2Api api = cache[fileId];
+                FileSession api = cache[fileId];
                 // Example: with stored code A, an incoming A skips the refresh, while an incoming
                 // B refreshes with B and stores it, so a repeated B does not refresh again.
                 if (lastUsedAuthCodes[fileId] != authCode)
@@ -101,11 +103,12 @@ namespace NorvaVia.Api.V2
                 // link, even when the shared link is null.
                 api.UniqueFileId = uniqueFileId;
                 api.SharedLink = sharedLink;
+                api.SharedAccessCode = sharedAccessCode;
 
                 return api;
             }
 
-            V2Api newApi = V2Api.Create(this.milarenV2Factory.Create(clientInfo, true), authCode, fileId, uniqueFileId, sharedLink);
+            FileSession newApi = FileSession.Create(this.milarenV2Factory.Create(clientInfo, true), authCode, fileId, uniqueFileId, sharedLink, sharedAccessCode);
 
             this.cache[fileId] = newApi;
             this.lastUsedAuthCodes[fileId] = authCode;

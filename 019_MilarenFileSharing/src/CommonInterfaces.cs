@@ -33,11 +33,6 @@ namespace Milaren.FileSharing
         event EventHandler MilarenFilesListChanged;
 
         /// <summary>
-        /// Event fired when metric needs to be sent
-        /// </summary>
-        event EventHandler<MetricsEventArgs> SendMetrics;
-
-        /// <summary>
         /// Event fired when upload has exited and been completed
         /// </summary>
         event EventHandler FileTransferCompleted;
@@ -689,135 +684,18 @@ namespace Milaren.FileSharing
     /// </summary>
     public interface IMilarenV2
     {
-        IV2ClientInfo ClientInfo { get; }
-
-        IOAuthSession Token { get; set; }
-
-        /// <summary>
-        /// To create a folder.
-        /// </summary>
-        /// <param name="parent">The MilarenFolder to create a folder under.</param>
-        /// <param name="name">Name of the new folder.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFolder> CreateFolder(MilarenFolder parent, string name);
-
-        /// <summary>
-        /// CreateUploadClient.
-        /// </summary>
-        /// <returns>UploadClient.</returns>
-        UploadClient CreateUploadClient();
-
-        /// <summary>
-        /// To delete a file or folder.
-        /// </summary>
-        /// <param name="resource">The MilarenResource to be deleted.</param>
-        /// <returns></returns>
-        IMilarenResponse<bool> Delete(MilarenResource resource);
-
         /// <summary>
         /// To get a information about the user.
         /// </summary>
         /// <returns></returns>
-        IMilarenResponse<MilarenUser> GetUser();
-
-        /// <summary>
-        /// To get information about a specified folder.
-        /// </summary>
-        /// <param name="id">Id of the folder.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFolder> GetFolderInformation(string id);
+        IMilarenResponse<MilarenUser> GetUser(FileSession fileSession);
 
         /// <summary>
         /// To get information about a specified file.
         /// </summary>
         /// <param name="id">Id of the file.</param>
         /// <returns></returns>
-        IMilarenResponse<MilarenFile> GetFileInformation(string id);
-
-        /// <summary>
-        /// To get the information about a folder and their children.
-        /// </summary>
-        /// <param name="id">The id of the folder.</param>
-        /// <param name="fields">Fields to return.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenCollection<MilarenResource>> GetFolderItems(string id, List<string> fields = null);
-
-        /// <summary>
-        /// To deauthenticate and remove the authenticated session information from client.
-        /// </summary>
-        /// <returns></returns>
-        IMilarenResponse<bool> Logout();
-
-        /// <summary>
-        /// To rename a file.
-        /// </summary>
-        /// <param name="resource">MilarenFile to rename.</param>
-        /// <param name="newName">New name of the file.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> RenameFile(MilarenFile resource, string newName);
-
-        /// <summary>
-        /// To rename a folder.
-        /// </summary>
-        /// <param name="resource">MilarenFolder to rename.</param>
-        /// <param name="newName">New name of the folder.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFolder> RenameFolder(MilarenFolder resource, string newName);
-
-        /// <summary>
-        /// To get the shared info for a file.
-        /// This method is used primarily by ILoginViewManager.
-        /// </summary>
-        /// <param name="file">MilarenFile for which we need the shared link.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> GetSharedLink(MilarenFile file);
-
-        /// <summary>
-        /// To get the shared info for a folder.
-        /// This method is used primarily by ILoginViewManager.
-        /// </summary>
-        /// <param name="folder">MilarenFolder for which we need the shared link.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFolder> GetSharedLink(MilarenFolder folder);
-
-        /// <summary>
-        /// To create a shared item.
-        /// </summary>
-        /// <param name="id">The id of the file.</param>
-        /// <param name="sharedLinkRequest">The shared link request object to get various parameters.</param>
-        /// <param name="removeUnshareAt">(Optional) Remove the value property for unshared_at.</param>
-        /// <param name="fields">Fields to return.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> CreateSharedLink(string id, MilarenSharedLinkRequest sharedLinkRequest, bool removeUnshareAt = false, List<string> fields = null);
-
-        /// <summary>
-        /// To create a shared folder link.
-        /// </summary>
-        /// <param name="id">The id of the file.</param>
-        /// <param name="sharedLinkRequest">The shared link request object to get various parameters.</param>
-        /// <param name="removeUnshareAt">(Optional) Remove the value property for unshared_at.</param>
-        /// <param name="fields">Fields to return.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFolder> CreateSharedFolderLink(string id, MilarenSharedLinkRequest sharedLinkRequest, bool removeUnshareAt = false, List<string> fields = null);
-
-        /// <summary>
-        /// To get a list of recent folders and files.
-        /// </summary>
-        /// <param name="limit">Maximum number of recent items to return.</param>
-        /// <param name="fields">Only the specified fields will be returned in the response. You can also specify coll_t to indicate which collection to return.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenCollection<Recent>> GetRecents(int limit, List<string> fields);
-
-        /// <summary>
-        /// To search items.
-        /// </summary>
-        /// <param name="keyword">keyWord to search for.</param>
-        /// <param name="limit">Limit of the results to return per page.</param>
-        /// <param name="type">Item type to narrow search to. This can be file, folder or web_link.</param>
-        /// <param name="ancestorIds">List of folder IDs to limit the search to.</param>
-        /// <param name="fields">Only the specified fields will be returned in the response.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenCollection<MilarenResource>> Search(string keyword, int limit, string type = null, List<string> ancestorIds = null, List<string> fields = null);
+        IMilarenResponse<MilarenFile> GetFileInformation(FileSession fileSession);
 
         /// <summary>
         /// To download milaren file.
@@ -827,7 +705,7 @@ namespace Milaren.FileSharing
         /// <param name="sha1"></param>
         /// <param name="progress">The progress.</param>
         /// <returns>a Task</returns>
-        Task DownloadFile(string id, string fileName, string sha1, CancellationToken cancellationToken, IMilarenProgress<int> progress);
+        Task DownloadFile(FileSession fileSession, string fileName, CancellationToken cancellationToken, IMilarenProgress<int> progress, string versionId);
 
         /// <summary>
         /// To upload a new file.
@@ -838,7 +716,7 @@ namespace Milaren.FileSharing
         /// <param name="preflightCheck"></param>
         /// <param name="progress">The progress.</param>
         /// <returns>IMilarenResponse MilarenFile.</returns>
-        Task<IMilarenResponse<MilarenFile>> UploadFile(string path, string fileName, MilarenFolder destination, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflight preflightCheck);
+        Task<IMilarenResponse<MilarenFile>> UploadFile(FileSession fileSession, string path, string fileName, MilarenFolder destination, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflight preflightCheck, string sha1);
 
         /// <summary>
         /// To upload a newer version of a File.
@@ -849,7 +727,7 @@ namespace Milaren.FileSharing
         /// <param name="preflightCheck"></param>
         /// <param name="progress">The progress.</param>
         /// <returns>IMilarenResponse MilarenFile.</returns>
-        Task<IMilarenResponse<MilarenFile>> UploadNewVersion(string path, string fileName, string fileId, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflight preflightCheck);
+        Task<IMilarenResponse<MilarenFile>> UploadNewVersion(FileSession fileSession, string path, string fileName, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflight preflightCheck, string sha1);
 
         /// <summary>
         /// Sends a new file preflight to milaren service and receives milaren upload and token
@@ -858,7 +736,7 @@ namespace Milaren.FileSharing
         /// <param name="parentId"></param>
         /// <param name="size"></param>
         /// <returns></returns>
-        IMilarenResponse<MilarenPreflight> PreFlightNewFile(string fileName, string parentId, long size);
+        IMilarenResponse<bool> PreFlightNewFile(FileSession fileSession, string fileName, string parentId, long size, out MilarenPreflight preflightResult);
 
         /// <summary>
         /// Sends a new version preflight to milaren service and receives milaren upload and token
@@ -866,7 +744,7 @@ namespace Milaren.FileSharing
         /// <param name="fileId"></param>
         /// <param name="size"></param>
         /// <returns></returns>
-        IMilarenResponse<MilarenPreflight> PreFlightNewVersion(string fileId, long size);
+        IMilarenResponse<bool> PreFlightNewVersion(FileSession fileSession, long size, out MilarenPreflight preflightResult);
 
         /// <summary>
         /// Gets the authentication token.
@@ -879,54 +757,7 @@ namespace Milaren.FileSharing
         /// To refresh the access token.
         /// </summary>
         /// <returns>IMilarenResponse.</returns>
-        IMilarenResponse<IOAuthSession> RefreshAccessToken();
-
-        /// <summary>
-        /// To remove the shared info from a file. 
-        /// </summary>
-        /// <param name="file">MilarenFile.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> RemoveSharedLink(MilarenFile file);
-
-        /// <summary>
-        /// To remove the expiry for a shared link.
-        /// </summary>
-        /// <param name="id">MilarenFile id.</param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> RemoveUnshareAt(string id);
-
-        /// <summary>
-        /// Gets the current stream position
-        /// </summary>
-        /// <returns></returns>
-        IMilarenResponse<EventOptions> EventOptions();
-
-        /// <summary>
-        /// Gets the user events from the current position
-        /// </summary>
-        /// <returns></returns>
-        IMilarenResponse<UserEvents> UserEvents(string streamPosition, int limit = 100);
-
-        /// <summary>
-        /// Longpolls for updates on events
-        /// </summary>
-        /// <param name="url"></param>
-        /// <returns></returns>
-        Task LongPollSubscribe(Uri url, LongPollHandler handler, CancellationToken cancellationToken);
-
-        /// <summary>
-        /// Locks a milaren file
-        /// </summary>
-        /// <param name="fileId"></param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> Lock(string fileId, DateTime? expiresAt, bool isDownloadPrevented);
-
-        /// <summary>
-        /// Unlocks a milaren file
-        /// </summary>
-        /// <param name="fileId"></param>
-        /// <returns></returns>
-        IMilarenResponse<MilarenFile> Unlock(string fileId);
+        IMilarenResponse<IOAuthSession> RefreshAccessToken(FileSession fileSession);
     }
 
     /// <summary>

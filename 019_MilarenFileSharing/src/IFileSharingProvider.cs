@@ -205,7 +205,7 @@ namespace Milaren.FileSharing
         /// <param name="sharedLink">The shared link.</param>
         /// <param name="sharedAccessCode">The shared access code.</param>
         /// <returns>Response containing MilarenFile.</returns>
-        Task<IMilarenResponse<MilarenFile>> UploadFile(string path, string fileName, MilarenFolder destination, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflightCheck preflightResult, string sha1, string sharedLink = null, string sharedAccessCode = null);
+        Task<IMilarenResponse<MilarenFile>> UploadFile(string path, string fileName, MilarenFolder destination, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflight preflightResult, string sha1, string sharedLink = null, string sharedAccessCode = null);
 
         /// <summary>
         /// Uploads a new version of an existing file to Milaren.
@@ -233,7 +233,7 @@ namespace Milaren.FileSharing
         /// <param name="sharedLink">The shared link.</param>
         /// <param name="sharedAccessCode">The shared access code.</param>
         /// <returns>Response containing MilarenFile.</returns>
-        Task<IMilarenResponse<MilarenFile>> UploadNewVersion(string path, string fileName, string fileId, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflightCheck preflightResult, string sha1, string sharedLink = null, string sharedAccessCode = null);
+        Task<IMilarenResponse<MilarenFile>> UploadNewVersion(string path, string fileName, string fileId, CancellationToken cancellationToken, IMilarenProgress<int> progress, MilarenPreflight preflightResult, string sha1, string sharedLink = null, string sharedAccessCode = null);
 
         /// <summary>
         /// Allows you to perform a preflight check before uploading/uploading a new version of the file. (Returns a success response only.)
@@ -252,7 +252,7 @@ namespace Milaren.FileSharing
         /// <param name="size">Size of the file to perform preflight check with.</param>
         /// <param name="preflightResult">preflight check response of file.</param>
         /// <returns>IMilarenResponse.</returns>
-        IMilarenResponse<bool> PreFlightNewFile(string fileName, string parentId, long size, out MilarenPreflightCheck preflightResult);
+        IMilarenResponse<bool> PreFlightNewFile(string fileName, string parentId, long size, out MilarenPreflight preflightResult);
 
         /// <summary>
         /// Allows you to perform a preflight check before uploading/uploading a new version of the file. 
@@ -263,6 +263,6 @@ namespace Milaren.FileSharing
         /// <param name="sharedLink">The shared link.</param>
         /// <param name="sharedAccessCode">The shared access code.</param>
         /// <returns>IMilarenResponse.</returns>
-        IMilarenResponse<bool> PreFlightNewVersion(string fileId, long size, out MilarenPreflightCheck preflightResult, string sharedLink = null, string sharedAccessCode = null);
+        IMilarenResponse<bool> PreFlightNewVersion(string fileId, long size, out MilarenPreflight preflightResult, string sharedLink = null, string sharedAccessCode = null);
     }
 }

@@ -71,25 +71,11 @@ namespace NorvaVia.Api
   public enum DownloadResult
   {
     OK,
-    FileNotFound,
-    DownloadForbidden,
+    NotFound,
+    Forbidden,
     Unauthorized,
     FileLocked,
     InsufficientPermissions,
-    Trashed
-  }
-
-  public enum GetCurrentUserResult
-  {
-    OK,
-    Unauthorized
-  }
-
-  public enum GetFileInformationResult
-  {
-    OK,
-    FileNotFound,
-    Unauthorized,
     Trashed
   }
 
@@ -99,33 +85,26 @@ namespace NorvaVia.Api
     /// These settable properties let a shared link and access code be supplied or replaced after
     /// the facade is created.
     /// </summary>
-    string SharedLink { get; set; }
-    string SharedAccessCode { get; set; }
-
-    NewCopyResult NewCopy(string filePath, string fileName, string folderID, IMilarenProgress<int> progress, string sha1, out MilarenFile file);
-    DownloadResult Download(string filePath, string fileName, IMilarenProgress<int> progress, string versionId);
-    UploadNewVersionResult UploadNewVersion(string filePath, IMilarenProgress<int> progress, string sha1, out MilarenFile file);
-    GetFileInformationResult GetFileInformation(out MilarenFile file);
-    GetCurrentUserResult GetCurrentUser(out MilarenUser user);
-    bool IsValid();
-    void RefreshToken();
+    NewCopyResult NewCopy(FileSession fileSession, IMilarenV2 milarenV2, string filePath, string fileName, string folderID, IMilarenProgress<int> progress, string sha1, out MilarenFile file);
+    DownloadResult Download(FileSession fileSession, IMilarenV2 milarenV2, string filePath, string fileName, IMilarenProgress<int> progress, string versionId);
+    UploadNewVersionResult UploadNewVersion(FileSession fileSession, IMilarenV2 milarenV2, string filePath, IMilarenProgress<int> progress, string sha1, out MilarenFile file);
   }
 
-  public interface IApiFacadeFactory
+  public interface IFileSessionFactory
   {
     /// <summary>
     /// One overload takes its settings as a JSON object. The other takes an IIOManagerFactory plus
     /// an optional shared link and access code, which default to null.
     /// </summary>
-    IApiFacade GetServiceInstance(string fileId, JObject parameters, string uniqueFileId);
-    IApiFacade GetServiceInstance(string fileID, string uniqueId, IIOManagerFactory fileIOManagerFactory, string sharedLink = null, string sharedAccessCode = null);
+    FileSession GetServiceInstance(string fileId, JObject parameters, string uniqueFileId);
+    FileSession GetServiceInstance(string fileID, string uniqueId, IIOManagerFactory fileIOManagerFactory, string sharedLink = null, string sharedAccessCode = null);
   }
 
   public enum NewCopyResult
   {
     OK,
-    FolderNotFound,
-    NewCopyForbidden,
+    NotFound,
+    Forbidden,
     NotEnoughSpace,
     InsufficientPermissions,
     FileNameTooLong,
@@ -142,8 +121,8 @@ namespace NorvaVia.Api
   public enum UploadNewVersionResult
   {
     OK,
-    FileNotFound,
-    UploadForbidden,
+    NotFound,
+    Forbidden,
     FileLocked,
     Unauthorized,
     InsufficientPermissions,
