@@ -93,3 +93,59 @@ namespace Solnoto.App
         }
     }
 }
+
+namespace Solnoto.App
+{
+    /// <summary>
+    /// Watches one file: the collection asks it on every tick whether the file's write time or
+    /// size moved since the last look, and a move raises ChangeDetected.
+    /// </summary>
+    public class FileWatcher : IFileWatcher
+    {
+        private readonly IFileWatcherCollection fileWatcherCollection;
+        private string filePath;
+        private System.DateTime lastWriteTime;
+        private long length;
+
+        public FileWatcher(IFileWatcherCollection fileWatcherCollection)
+        {
+            this.fileWatcherCollection = fileWatcherCollection;
+        }
+
+        public event EventHandler ChangeDetected;
+
+        public void Start(string filePath)
+        {
+            this.filePath = filePath;
+            ReadState(out lastWriteTime, out length);
+            fileWatcherCollection.Add(this);
+        }
+
+        public void Stop()
+        {
+            fileWatcherCollection.Remove(this);
+        }
+
+        public void DetectChange()
+        {
+            System.DateTime writeTime;
+            long size;
+            if (!ReadState(out writeTime, out size) || (writeTime == lastWriteTime && size == length))
+            {
+                return;
+            }
+
+            lastWriteTime = writeTime;
+            length = size;
+            ChangeDetected?.Invoke(this, EventArgs.Empty);
+        }
+
+        private bool ReadState(out System.DateTime writeTime, out long size)
+        {
+            var fileInfo = new System.IO.FileInfo(filePath);
+            writeTime = fileInfo.Exists ? fileInfo.LastWriteTimeUtc : System.DateTime.MinValue;
+            size = fileInfo.Exists ? fileInfo.Length : -1;
+            return fileInfo.Exists;
+        }
+    }
+}
