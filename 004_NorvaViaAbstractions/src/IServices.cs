@@ -8,6 +8,6 @@ namespace NorvaVia.Abstractions
     /// </summary>
     public interface IServices
     {
-        IEnumerable<Type> GetServices();
+        Type[] GetServices();
     }
 }

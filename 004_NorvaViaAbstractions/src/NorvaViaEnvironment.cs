@@ -11,9 +11,9 @@ namespace NorvaVia.Abstractions
 {
     public enum NorvaViaFolder
     {
-        LogFiles,
-        UpgradeService,
-        Desktop
+        Logs,
+        TemporaryUpgradePath,
+        MyDocumentsApplicationData
     };
 
     public enum NorvaViaRegistryValueName
@@ -130,14 +130,14 @@ namespace NorvaVia.Abstractions
         {
             switch (folder)
             {
-                case NorvaViaFolder.LogFiles:
+                case NorvaViaFolder.Logs:
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Milaren", "NorvaVia", "Logs");
 
-                case NorvaViaFolder.UpgradeService:
+                case NorvaViaFolder.TemporaryUpgradePath:
                     return GetUpgradeServiceFolderPath();
 
-                case NorvaViaFolder.Desktop:
-                    return Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                case NorvaViaFolder.MyDocumentsApplicationData:
+                    return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             }
             throw new NotImplementedException();
         }

@@ -8,6 +8,8 @@ namespace NorvaVia.Services.PerMachine
     {
         public void Start()
         {
+            // Mono's ServiceController is not implemented off Windows, where the service status can't be read.
+            if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT)
             CheckForLocalComServer();
         }
 

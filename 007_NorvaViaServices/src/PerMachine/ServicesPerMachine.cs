@@ -7,7 +7,7 @@ namespace NorvaVia.Services.PerMachine
 {
     public class ServicesPerMachine : IServices
     {
-        private IEnumerable<Type> services;
+        private Type[] services;
 
         public ServicesPerMachine()
         {
@@ -19,7 +19,7 @@ namespace NorvaVia.Services.PerMachine
             };
         }
 
-        public IEnumerable<Type> GetServices()
+        public Type[] GetServices()
         {
             return services;
         }

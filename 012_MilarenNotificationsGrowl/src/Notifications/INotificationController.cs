@@ -1,0 +1,7 @@
+namespace Milaren.Notifications
+{
+    public interface INotificationController
+    {
+        Notification Show(NotificationContent content);
+    }
+}
