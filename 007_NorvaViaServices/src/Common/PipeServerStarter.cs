@@ -41,8 +41,6 @@ namespace NorvaVia.Services.Common
                 new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null),
                 PipeAccessRights.ReadWrite, AccessControlType.Allow));
             
-            // Mono has no WindowsIdentity.User off Windows: the rule for the current user is Windows only.
-            if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT)
             pipeSecurity.AddAccessRule(new PipeAccessRule(
                 WindowsIdentity.GetCurrent().User,
                 PipeAccessRights.ReadWrite, AccessControlType.Allow));
