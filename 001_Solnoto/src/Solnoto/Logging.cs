@@ -106,8 +106,10 @@ namespace Solnoto
 
         public static void Error(string format, params object[] args) => Log(Format(format, args), LogLevel.Error);
 
-        public static void LogException(Exception exception, string context = "", LogLevel level = LogLevel.Error)
+        /// <param name="debugCheck">When false, a debug-level exception is written even while debug logging is disabled.</param>
+        public static void LogException(Exception exception, string context = "", LogLevel level = LogLevel.Error, bool debugCheck = true)
         {
+            if (!debugCheck && (level == LogLevel.Debug || level == LogLevel.Diagnostic)) level = LogLevel.Info;
             Log(string.IsNullOrEmpty(context) ? exception.ToString() : context + ": " + exception, level);
         }
 

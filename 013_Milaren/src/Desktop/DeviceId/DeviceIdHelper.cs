@@ -1,4 +1,3 @@
-using Milaren.Desktop.Logging;
 using Milaren.Utilities.Util;
 using Microsoft.Win32;
 

@@ -107,6 +107,7 @@ namespace Milaren.Utilities.Certificates
         internal enum WinVerifyTrustResult : uint
         {
             ERROR_SUCCESS = 0,
+            Success = ERROR_SUCCESS,
             TRUST_E_PROVIDER_UNKNOWN = 0x800B0001,
             TRUST_E_ACTION_UNKNOWN = 0x800B0002,
             TRUST_E_SUBJECT_FORM_UNKNOWN = 0x800B0003,
@@ -270,7 +271,7 @@ namespace Milaren.Utilities.Certificates
             /// the trust provider in verifying the request. For more information, see the WINTRUST_DATA topic.</param>
             /// <returns>Returns 0 if the function succeeds, or an error code if the function fails.</returns>
             [DllImport(DLL, EntryPoint = "WinVerifyTrustEx", CharSet = CharSet.Unicode, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-            internal static extern WinVerifyTrustResult WinVerifyTrustEx(
+            internal static extern uint WinVerifyTrustEx(
                 [In] IntPtr hwnd,
                 [In, MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID,
                 [In] WINTRUST_DATA pWinTrustData);

@@ -15,7 +15,7 @@ namespace Milaren.Utilities.Util
         {
             this.defaultHive = defaultHive;
             this.defaultView = defaultView;
-            this.registryExceptionHandler = registryExceptionHandler ?? ((Exception ex, string message) =>
+            this.registryExceptionHandler = registryExceptionHandler ?? new RegistryExceptionHandler((Exception ex, string message) =>
                   {
                       Logging.LogException(ex, message, Logging.LogLevel.Err, false);
                   });
@@ -83,6 +83,14 @@ namespace Milaren.Utilities.Util
             }
 
             return found;
+        }
+
+        /// <summary>
+        /// Gets the value named by (hive, view, key path, value name).
+        /// </summary>
+        public bool GetValue(Tuple<RegistryHive, RegistryView, string, string> key, out int result)
+        {
+            return this.GetValue(key.Item3, key.Item4, out result, key.Item1, key.Item2);
         }
 
         /// <summary>

@@ -1,0 +1,9 @@
+namespace Milaren.Utilities.UI
+{
+    public enum MessageIcon
+    {
+        Error,
+        Information,
+        Warning
+    }
+}

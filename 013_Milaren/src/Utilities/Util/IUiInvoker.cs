@@ -1,0 +1,9 @@
+using System;
+
+namespace Milaren.Utilities.Util
+{
+    public interface IUiInvoker
+    {
+        void Invoke(Action action);
+    }
+}
