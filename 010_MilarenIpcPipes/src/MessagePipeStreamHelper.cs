@@ -2,6 +2,8 @@
  * Reads and writes whole messages on a message-mode pipe stream. Read gathers chunks until the
  * message is complete, and both Read and Write send IOException and ObjectDisposedException to
  * HandleException, which always throws a pipe exception.
+ * Where message mode is not supported (Mono off Windows), both ends use byte mode and each message
+ * is framed with a 4-byte little-endian length prefix.
  */
 using System;
 using System.IO;
@@ -12,6 +14,10 @@ namespace Milaren.Ipc.Pipes
 	internal class MessagePipeStreamHelper
 	{
 		const int BUFFER_SIZE = 1024;
+
+		/// <summary>Message mode where the platform supports it (Windows), byte mode with length-prefix framing elsewhere.</summary>
+		internal static readonly PipeTransmissionMode TransmissionMode =
+			Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte;
 
 		PipeStream pipeStream;
 
@@ -28,6 +34,8 @@ namespace Milaren.Ipc.Pipes
 
 				try
 				{
+					if (TransmissionMode == PipeTransmissionMode.Byte)
+						return ReadFramed(memoryStream, buffer);
 					do
 					{
 						// A message longer than BUFFER_SIZE arrives over several reads. For
@@ -59,6 +67,13 @@ namespace Milaren.Ipc.Pipes
 		{
 			try
 			{
+				if (TransmissionMode == PipeTransmissionMode.Byte)
+				{
+					var framed = new byte[4 + buffer.Length];
+					BitConverter.GetBytes(buffer.Length).CopyTo(framed, 0);
+					buffer.CopyTo(framed, 4);
+					buffer = framed;
+				}
 				pipeStream.Write(buffer, 0, buffer.Length);
 			}
 			catch (IOException ex)
@@ -69,6 +84,35 @@ namespace Milaren.Ipc.Pipes
 			{
 				HandleException(ex);
 			}
+		}
+
+		/// <summary>Reads one length-prefixed message; an end of stream before it returns an empty array.</summary>
+		byte[] ReadFramed(MemoryStream memoryStream, byte[] buffer)
+		{
+			if (!ReadExactly(buffer, 4))
+				return new byte[0];
+			var remaining = BitConverter.ToInt32(buffer, 0);
+			while (remaining > 0)
+			{
+				var chunk = Math.Min(remaining, BUFFER_SIZE);
+				if (!ReadExactly(buffer, chunk))
+					return new byte[0];
+				memoryStream.Write(buffer, 0, chunk);
+				remaining -= chunk;
+			}
+			return memoryStream.ToArray();
+		}
+
+		bool ReadExactly(byte[] buffer, int count)
+		{
+			for (var offset = 0; offset < count; )
+			{
+				var bytesRead = pipeStream.Read(buffer, offset, count - offset);
+				if (bytesRead == 0)
+					return false;
+				offset += bytesRead;
+			}
+			return true;
 		}
 
 		static void HandleException(IOException ex)

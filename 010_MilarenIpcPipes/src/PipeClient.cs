@@ -73,7 +73,7 @@ namespace Milaren.Ipc.Pipes
 
 			// Message read mode lets MessagePipeStreamHelper.Read rely on IsMessageComplete. The
 			// mode can only be set once the pipe is connected.
-			pipeClient.ReadMode = PipeTransmissionMode.Message;
+			pipeClient.ReadMode = MessagePipeStreamHelper.TransmissionMode;
 			pipeClientHelper = new MessagePipeStreamHelper(pipeClient);
 
 			// Connected is raised on the caller's thread before the read task starts, so its

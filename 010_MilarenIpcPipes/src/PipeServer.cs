@@ -93,7 +93,7 @@ namespace Milaren.Ipc.Pipes
 				PipeName,                                           // pipeName
 				PipeDirection.InOut,                                // direction
 				1,                                                  // maxNumberOfServerInstances
-				PipeTransmissionMode.Message,                       // transmissionMode
+				MessagePipeStreamHelper.TransmissionMode,           // transmissionMode
 				PipeOptions.WriteThrough | PipeOptions.Asynchronous,// options. Specify WriteThrough for Message transmission mode.
 				0,                                                  // inBufferSize
 				0,                                                  // outBufferSize

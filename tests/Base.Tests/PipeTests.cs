@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Milaren.Ipc.Pipes;
+using Xunit;
+
+namespace Base.Tests
+{
+    public class PipeTests
+    {
+        [Fact]
+        public void ServerAndClientExchangeMessagesLongerThanOneBuffer()
+        {
+            var pipeName = "base_tests_" + Guid.NewGuid().ToString("N");
+            var toServer = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
+            var toClient = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
+            var serverReceived = new BlockingCollection<byte[]>();
+            var clientReceived = new BlockingCollection<byte[]>();
+
+            var server = new PipeServer(pipeName);
+            server.DataReceived += (s, e) => { serverReceived.Add(e.Data); server.Send(toClient); };
+            server.Start();
+
+            var client = new PipeClient(pipeName);
+            client.DataReceived += (s, e) => clientReceived.Add(e.Data);
+            // The session check reads the server's process id from the connected pipe.
+            client.Connect(5000, Process.GetCurrentProcess().SessionId);
+            client.Send(toServer);
+            client.Send(new byte[] { 1, 2, 3 });
+
+            Assert.True(serverReceived.TryTake(out var first, 10000));
+            Assert.Equal(toServer, first);
+            Assert.True(serverReceived.TryTake(out var second, 10000));
+            Assert.Equal(new byte[] { 1, 2, 3 }, second);
+            Assert.True(clientReceived.TryTake(out var reply, 10000));
+            Assert.Equal(toClient, reply);
+            Assert.True(clientReceived.TryTake(out reply, 10000));
+            Assert.Equal(toClient, reply);
+
+            client.Disconnect();
+            server.Stop();
+        }
+    }
+}
