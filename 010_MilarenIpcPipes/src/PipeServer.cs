@@ -97,7 +97,7 @@ namespace Milaren.Ipc.Pipes
 				PipeOptions.WriteThrough | PipeOptions.Asynchronous,// options. Specify WriteThrough for Message transmission mode.
 				0,                                                  // inBufferSize
 				0,                                                  // outBufferSize
-				PipeSecurity                                        // security settings
+				Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeSecurity : null // security settings (Mono off Windows has no pipe ACLs)
 			);
 
 			return serverPipe;

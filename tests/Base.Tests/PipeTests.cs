@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO.Pipes;
 using System.Linq;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Threading;
 using Milaren.Ipc.Pipes;
 using Xunit;
@@ -19,7 +22,10 @@ namespace Base.Tests
             var serverReceived = new BlockingCollection<byte[]>();
             var clientReceived = new BlockingCollection<byte[]>();
 
-            var server = new PipeServer(pipeName);
+            // Access rules as the NorvaVia pipe server starter sets them.
+            var pipeSecurity = new PipeSecurity();
+            pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            var server = new PipeServer(pipeName, pipeSecurity);
             server.DataReceived += (s, e) => { serverReceived.Add(e.Data); server.Send(toClient); };
             server.Start();
 

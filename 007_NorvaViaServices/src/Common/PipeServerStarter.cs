@@ -41,6 +41,8 @@ namespace NorvaVia.Services.Common
                 new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null),
                 PipeAccessRights.ReadWrite, AccessControlType.Allow));
             
+            // WindowsIdentity.GetCurrent().User is not implemented on Mono: this rule is skipped off Windows.
+            if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT)
             pipeSecurity.AddAccessRule(new PipeAccessRule(
                 WindowsIdentity.GetCurrent().User,
                 PipeAccessRights.ReadWrite, AccessControlType.Allow));
