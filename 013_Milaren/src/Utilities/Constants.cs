@@ -42,7 +42,21 @@ namespace Milaren.Utilities
         /// <returns>
         /// The endpoint URL forLogging Metrics.
         /// </returns>
-        public static string MetricsEndpoint => "https://client-log.example/index.php?rm=milaren_gen204_json_record";
+        public static string MetricsEndpoint => GetMetricsEndpointSetting() ?? "https://client-log.example/index.php?rm=milaren_gen204_json_record";
+
+        /// <returns>
+        /// The name of the registry value in the MilarenToolsRegistryLocation subkey (current user, else local machine)
+        /// that points MetricsEndpoint elsewhere.
+        /// </returns>
+        public static string MetricsEndpointRegistryKey => "MetricsEndpoint";
+
+        private static string GetMetricsEndpointSetting()
+        {
+            var registryUtilities = new Util.RegistryUtilities(Microsoft.Win32.RegistryHive.CurrentUser);
+            return registryUtilities.GetValue(MilarenToolsRegistryLocation, MetricsEndpointRegistryKey, out string endpoint) ||
+                registryUtilities.GetValue(MilarenToolsRegistryLocation, MetricsEndpointRegistryKey, out endpoint, Microsoft.Win32.RegistryHive.LocalMachine)
+                ? endpoint : null;
+        }
 
         public static int DefaultFileCopyTimeoutSeconds => 60;
 
