@@ -37,6 +37,12 @@ namespace Milaren.Metrics.Reporter.Metrics
         [JsonProperty("result_details")]
         public string ResultDetails { get; set; }
 
+        [JsonProperty("user_id")]
+        public string UserId { get; set; }
+
+        [JsonProperty("enterprise_id")]
+        public string EnterpriseId { get; set; }
+
         [JsonProperty("elapsed_ms_to_receive_request")]
         public double ElapsedMillisecondsToReciveRequest { get; set; }
 

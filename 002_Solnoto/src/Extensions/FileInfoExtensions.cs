@@ -9,22 +9,22 @@ namespace Solnoto.Extensions
 {
     public static class FileInfoExtensions
     {
-        public static string CopyToWithDuplicateNameCheck(this FileInfoBase file, IFileSystem fileSystem, string toFolderPath)
+        public static string CopyToWithDuplicateNameCheck(this IFileInfo file, IFileSystem fileSystem, string toFolderPath)
         {
             return file.CopyToWithDuplicateNameCheck(fileSystem, toFolderPath, file.Name);
         }
 
-        public static string CopyToDesktopWithDuplicateCheck(this FileInfoBase file, IFileSystem fileSystem)
+        public static string CopyToDesktopWithDuplicateCheck(this IFileInfo file, IFileSystem fileSystem)
         {
             return file.CopyToWithDuplicateNameCheck(fileSystem, Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
         }
 
-        public static string CopyToDesktopWithDuplicateCheck(this FileInfoBase file, IFileSystem fileSystem, string fileName)
+        public static string CopyToDesktopWithDuplicateCheck(this IFileInfo file, IFileSystem fileSystem, string fileName)
         {
             return file.CopyToWithDuplicateNameCheck(fileSystem, Environment.GetFolderPath(Environment.SpecialFolder.Desktop), fileName);
         }
 
-        private static string CopyToWithDuplicateNameCheck(this FileInfoBase file, IFileSystem fileSystem, string toFolderPath, string fileName)
+        private static string CopyToWithDuplicateNameCheck(this IFileInfo file, IFileSystem fileSystem, string toFolderPath, string fileName)
         {
             var destPath = fileSystem.Path.Combine(toFolderPath, fileName);
             var justName = fileSystem.Path.GetFileNameWithoutExtension(fileName);

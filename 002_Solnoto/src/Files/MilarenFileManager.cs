@@ -3,7 +3,6 @@ using Solnoto.Files.Exceptions;
 using Solnoto.Notifications;
 using Solnoto.Util;
 using NorvaVia.Abstractions;
-using Milaren.Far;
 using Milaren.Metrics.Reporter;
 using Milaren.Metrics.Reporter.Metrics;
 using Milaren.Notifications;
@@ -101,7 +100,7 @@ namespace Solnoto.Files
                     }
                     else
                     {
-                        FileInfoBase fileInfo = fileSystem.FileInfo.FromFileName(syncedFile.FilePath);
+                        IFileInfo fileInfo = fileSystem.FileInfo.FromFileName(syncedFile.FilePath);
                         DateTimeOffset lastUse = systemTime.Now();
 
                         Logging.Debug($"File {syncedFile.FileName} [id: {syncedFile.FileId}] - last change on {fileInfo.LastWriteTime} ({(lastUse - fileInfo.LastWriteTime).Days} days ago)");
@@ -174,7 +173,7 @@ namespace Solnoto.Files
             stopwatch.Start();
             var installationType = environment.IsPerMachine() ? Metric.InstalationTypes.PerMachine : Metric.InstalationTypes.PerUser;
             var localeMetric = new OSLocaleMetric(installationType);
-            var metric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Solnoto, installationType, !string.IsNullOrEmpty(jsonRequest.Value<string>("shared_link"))) { Result = Metric.Results.Success };
+            var metric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows, installationType, !string.IsNullOrEmpty(jsonRequest.Value<string>("shared_link"))) { Result = Metric.Results.Success };
             metric.Watch.Start();
         
             if (!string.IsNullOrWhiteSpace(jsonRequest.Value<string>("timestamp")))
@@ -325,7 +324,7 @@ namespace Solnoto.Files
             }
             catch (ArgumentException e)
             {
-                var badRequestMetric = new BadRequestMetric(environment.GetEnvironment(), Milaren.Utilities.MilarenComponent.Components.Solnoto, installationType, e.ToString());
+                var badRequestMetric = new BadRequestMetric(environment.GetEnvironment(), Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows, installationType, e.ToString());
                 if (milarenUser != null)
                 {
                     badRequestMetric.UserId = milarenUser.Id;
@@ -500,7 +499,7 @@ namespace Solnoto.Files
                 }
                 else
                 { 
-                FileInfoBase fileInfo = fileSystem.FileInfo.FromFileName(file.FilePath);
+                IFileInfo fileInfo = fileSystem.FileInfo.FromFileName(file.FilePath);
                 var lastUse = systemTime.Now();
 
                 if (fileInfo.LastWriteTime < lastUse.AddDays(-daysToKeepFilesInCache) &&

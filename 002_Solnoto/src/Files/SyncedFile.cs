@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Solnoto.App;
 using Solnoto.Extensions;
 using Solnoto.Files.Exceptions;
+using FileNotFoundException = Solnoto.Files.Exceptions.FileNotFoundException;
 using Solnoto.Notifications;
 using Solnoto.Properties;
 using Solnoto.Util;
@@ -181,7 +182,7 @@ namespace Solnoto.Files
 
 
                 //Open file performance metric
-                this.OpenFileMetric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Edit,
+                this.OpenFileMetric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows,
                     this.installationType, this.SharedLink != null);
                 this.OpenFileMetric.ElapsedMillisecondsToReciveRequest =
                     DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
@@ -696,7 +697,7 @@ namespace Solnoto.Files
 
             this.WaitUntilInternetConnectionIsAvailable(false);
 
-            var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Edit,
+            var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows,
                     this.installationType, this.SharedLink != null) { Result = Metric.Results.Error };
             if (milarenUser != null)
             {
@@ -924,7 +925,7 @@ namespace Solnoto.Files
                 var ex2 = (ex is TimeoutException && ex.InnerException != null) ? ex.InnerException : ex;
                 Logging.LogException(ex2, string.Empty, Logging.LogLevel.Error);
                 
-                var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Edit, this.installationType, this.SharedLink != null)
+                var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows, this.installationType, this.SharedLink != null)
                 {
                     Result = Metric.Results.Error,
                     ElapsedTimeToCopyFile = sw.ElapsedMilliseconds,
@@ -939,7 +940,7 @@ namespace Solnoto.Files
         }
 
         [ExcludeFromCodeCoverage]
-        private string CopyFileToTemporaryFolder(FileInfoBase fileInfo)
+        private string CopyFileToTemporaryFolder(IFileInfo fileInfo)
         {
             string tempFilePath = string.Empty;
             Exception inException = null;
@@ -1072,7 +1073,7 @@ namespace Solnoto.Files
         private void ShowInformationMessage(string title, string text)
         {
             this.messageService.ShowMessage(string.Format(text, this.FileName), title,
-                            MessageButton.Close, MessageIcon.Info, this.dialogManager);
+                            MessageButton.Close, MessageIcon.Information, this.dialogManager);
         }
 
         private void HandleDownloadResult(DownloadResult downloadResult, MilarenFile milarenFile)

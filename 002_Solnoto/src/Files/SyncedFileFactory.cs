@@ -12,6 +12,7 @@ using Milaren.Utilities.Util;
 
 using Solnoto.App;
 using Solnoto.IoC;
+using Solnoto.Notifications;
 using Solnoto.Util;
 
 using Newtonsoft.Json.Linq;
