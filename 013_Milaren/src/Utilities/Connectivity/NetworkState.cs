@@ -12,7 +12,7 @@ namespace Milaren.Utilities.Connectivity
 {
     public static class NetworkState
     {
-        private const string Url = "https://account.example/ping";
+        private static readonly string Url = System.Configuration.ConfigurationManager.AppSettings["PingUrl"] ?? "https://account.example/ping";
         private const int DEFAULT_SLEEP_MS = 10;
         private const int MAX_SLEEP_MS = 30000;
         /// <summary>
