@@ -129,7 +129,7 @@ namespace Milaren.FileSharing
 
     /// <summary>
     /// A failed API request: the error body and the HTTP status. A body that is not the API's
-    /// error object still gives an error object with the status.
+    /// error object (an OAuth error, an empty body) still gives an error object with the status.
     /// </summary>
     public class MilarenException : Exception
     {
@@ -147,7 +147,12 @@ namespace Milaren.FileSharing
 
             if (MilarenExceptionObject == null)
             {
-                MilarenExceptionObject = new MilarenExceptionObject() { Type = "error", Status = (int)statusCode };
+                MilarenExceptionObject = new MilarenExceptionObject() { Type = "error" };
+            }
+
+            if (MilarenExceptionObject.Status == 0)
+            {
+                MilarenExceptionObject.Status = (int)statusCode;
             }
         }
 
