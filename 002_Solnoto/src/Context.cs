@@ -29,7 +29,7 @@ using SimpleInjector;
 namespace Solnoto
 {
     [ExcludeFromCodeCoverage]
-    public class Context : ApplicationContext
+    public class Context : System.Windows.Forms.ApplicationContext
     {
         internal Window HiddenWindow { get; private set; }
         private NotifyIcon NotificationIcon { get; set; }

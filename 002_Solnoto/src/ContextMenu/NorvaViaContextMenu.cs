@@ -12,7 +12,6 @@ using Solnoto.Extensions;
 using Solnoto.Files;
 using Solnoto.Notifications;
 using Solnoto.Properties;
-using Solnoto.UI.Components;
 
 namespace Solnoto.ContextMenu
 {

@@ -1,7 +1,4 @@
 using System.IO.Abstractions;
-using Solnoto.Com;
-using Milaren.Utilities.Extensions;
-using Milaren.Utilities.Logging;
 using Newtonsoft.Json;
 
 namespace Solnoto.Util
