@@ -16,6 +16,8 @@ using Solnoto.Properties;
 using Solnoto.Services;
 using Solnoto.Util;
 using NorvaVia.Abstractions;
+using NorvaVia.Api;
+using NorvaVia.Api.V2;
 using Milaren.FileSharing.Providers.V2;
 using Milaren.LocalComServer.Abstractions;
 using Milaren.Notifications;
