@@ -14,12 +14,12 @@ namespace Solnoto
             if (String.IsNullOrEmpty(Environment.GetEnvironmentVariable("LOCALAPPDATA")))
             {
                 this.ApplicationDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
-                                                + @"\Milaren\NorvaVia\Documents\";
+                                                + @"\Milaren\NorvaVia\Documents\".Replace('\\', Path.DirectorySeparatorChar);
             }
             else
             {
                 this.ApplicationDocumentsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
-                                                + @"\Milaren\NorvaVia\Documents\";
+                                                + @"\Milaren\NorvaVia\Documents\".Replace('\\', Path.DirectorySeparatorChar);
             }
 
             if (!Directory.Exists(this.ApplicationDocumentsPath))

@@ -98,8 +98,12 @@ namespace Solnoto
             }
         }
 
-        private static void RegisterDependencyInjection(Container container, Form hiddenWindow)
+        internal static void RegisterDependencyInjection(Container container, Form hiddenWindow)
         {
+            // SimpleInjector 5 defaults differ from the ones this was written for: resolve unregistered concrete types
+            // (commands, services) and verify nothing on first use.
+            container.Options.ResolveUnregisteredConcreteTypes = true;
+            container.Options.EnableAutoVerification = false;
             var objectFactory = new SimpleInjectorObjectFactory(container);
             RegisterNorvaViaEnvironment(container);
             container.Register<IUiInvoker>(() => new WinFormsUiInvoker(hiddenWindow), Lifestyle.Singleton);

@@ -149,7 +149,7 @@ namespace NorvaVia.Abstractions
 
         public string GetInstallerLogsPath()
         {
-            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsInstallerLogsFolder);
+            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsInstallerLogsFolder.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace NorvaVia.Abstractions
         /// <returns> Resolved full path.</returns>
         public string GetMetricDataBasePath()
         {
-            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsMetricsFolder);
+            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsMetricsFolder.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         public string GetMetricsEndpoint()

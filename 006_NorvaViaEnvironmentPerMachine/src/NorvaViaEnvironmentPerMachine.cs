@@ -60,7 +60,7 @@ namespace NorvaVia.Environment.PerMachine
         }
         public override string GetUpgradeServiceFolderPath()
         {
-            return Path.Combine(FileSystemUtils.PerMachineInstallationDirectory, @"Milaren\Milaren Edit\Logs");
+            return Path.Combine(FileSystemUtils.PerMachineInstallationDirectory, "Milaren", "Milaren Edit", "Logs");
         }
 
         public override bool IsPerMachine()
