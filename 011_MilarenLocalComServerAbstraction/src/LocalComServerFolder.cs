@@ -9,5 +9,10 @@ namespace Milaren.LocalComServer.Abstractions
         DnsWarningSystemData,
         LogFiles,
         ComLogFiles,
+        ProgramFiles,
+        Logs,
+        RootInstallFolder,
+        UserProfile,
+        Upgrade,
     }
 }

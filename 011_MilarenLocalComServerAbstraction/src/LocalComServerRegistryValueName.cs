@@ -6,6 +6,8 @@ namespace Milaren.LocalComServer.Abstractions
     public enum LocalComServerRegistryValueName
     {
         DebugLoggingEnabled,
-        AllowedDomains
+        AllowedDomains,
+        DebugLogging,
+        PassKey
     }
 }

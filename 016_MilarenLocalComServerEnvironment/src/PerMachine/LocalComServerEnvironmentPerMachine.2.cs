@@ -7,13 +7,13 @@ namespace Milaren.LocalComServer.Environment.PerMachine
 	/// <summary>
 	/// The per-machine version does not know about users specifically.
 	/// </summary>
-	public class LocalComServerEnvironmentPerMachine : ILocalComServerEnvironment
+	public partial class LocalComServerEnvironmentPerMachine : ILocalComServerEnvironment
 	{
 		/// <summary>
 		/// Maps each known folder to a fixed machine-wide path; any folder not listed falls through
 		/// to NotImplementedException rather than returning null.
 		/// </summary>
-		public string GetFolderPath(LocalComServerFolder folder)
+		private string GetInstallFolderPath(LocalComServerFolder folder)
 		{
 			switch (folder)
 			{
@@ -53,7 +53,7 @@ namespace Milaren.LocalComServer.Environment.PerMachine
 							   "Logs"
 					);
 			}
-			throw new NotImplementedException();
+			return base.GetFolderPath(folder);
 		}
 
 		/// <summary>

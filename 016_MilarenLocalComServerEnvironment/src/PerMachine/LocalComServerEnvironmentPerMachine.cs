@@ -7,7 +7,7 @@ using Milaren.Utilities.Util;
 
 namespace Milaren.LocalComServer.Environment.PerMachine
 {
-    public class LocalComServerEnvironmentPerMachine : LocalComServerEnvironment
+    public partial class LocalComServerEnvironmentPerMachine : LocalComServerEnvironment
     {
         public LocalComServerEnvironmentPerMachine() : base(RegistryHive.LocalMachine)
         {
@@ -24,7 +24,7 @@ namespace Milaren.LocalComServer.Environment.PerMachine
                     return Path.Combine(FileSystemUtils.PerMachineInstallationDirectory, "Milaren",
                         "Milaren Local Com Server", "Logs");
                 default:
-                    return base.GetFolderPath(folder);
+                    return GetInstallFolderPath(folder);
             }
         }
     }

@@ -1,0 +1,7 @@
+namespace Milaren.LocalComServiceIntegration
+{
+    public interface IApplicationSettingsManager
+    {
+        ApplicationSettings GetSettings(string applicationName);
+    }
+}
