@@ -16,6 +16,8 @@ using Solnoto.Properties;
 using Solnoto.Services;
 using Solnoto.Util;
 using NorvaVia.Abstractions;
+using NorvaVia.Api;
+using NorvaVia.Api.V2;
 using Milaren.FileSharing.Providers.V2;
 using Milaren.LocalComServer.Abstractions;
 using Milaren.Notifications;
@@ -29,7 +31,7 @@ using SimpleInjector;
 namespace Solnoto
 {
     [ExcludeFromCodeCoverage]
-    public class Context : ApplicationContext
+    public class Context : System.Windows.Forms.ApplicationContext
     {
         internal Window HiddenWindow { get; private set; }
         private NotifyIcon NotificationIcon { get; set; }
@@ -96,8 +98,12 @@ namespace Solnoto
             }
         }
 
-        private static void RegisterDependencyInjection(Container container, Form hiddenWindow)
+        internal static void RegisterDependencyInjection(Container container, Form hiddenWindow)
         {
+            // SimpleInjector 5 defaults differ from the ones this was written for: resolve unregistered concrete types
+            // (commands, services) and verify nothing on first use.
+            container.Options.ResolveUnregisteredConcreteTypes = true;
+            container.Options.EnableAutoVerification = false;
             var objectFactory = new SimpleInjectorObjectFactory(container);
             RegisterNorvaViaEnvironment(container);
             container.Register<IUiInvoker>(() => new WinFormsUiInvoker(hiddenWindow), Lifestyle.Singleton);
