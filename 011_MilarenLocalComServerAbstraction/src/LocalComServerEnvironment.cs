@@ -33,6 +33,7 @@ namespace Milaren.LocalComServer.Abstractions
                         "Milaren",
                         "Milaren Local Com Server");
 
+                case LocalComServerFolder.MilarenTools:
                 case LocalComServerFolder.ComLogFiles:
                     return Path.Combine(
                         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

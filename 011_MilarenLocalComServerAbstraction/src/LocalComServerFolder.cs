@@ -14,5 +14,6 @@ namespace Milaren.LocalComServer.Abstractions
         RootInstallFolder,
         UserProfile,
         Upgrade,
+        MilarenTools,
     }
 }
