@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("NorvaVia.Tests")]
+[assembly: InternalsVisibleTo("Files.Tests")]

@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.IO.Abstractions;
+using Milaren.Notifications;
+using Milaren.Notifications.Growl;
+using Milaren.Utilities.Configuration;
+using Milaren.Utilities.IO;
+using Milaren.Utilities.Util;
+using NorvaVia.Abstractions;
+using Newtonsoft.Json.Linq;
+using SimpleInjector;
+using Solnoto;
+using Solnoto.Files;
+using Solnoto.IoC;
+using Solnoto.Notifications;
+using Solnoto.Util;
+using NorvaVia.Api;
+using Xunit;
+
+namespace Files.Tests
+{
+    /// <summary>
+    /// Job N3 through MilarenFileManager and SyncedFile as Context's container joins them, against the
+    /// cloud stand-in: open (download, open with the default app, watch), save (new version), save after
+    /// the cloud copy moved on (new copy). Messages are recorded instead of shown; the connectivity ping
+    /// answers online.
+    /// </summary>
+    public class OpenEditSaveTests : IClassFixture<CloudStandIn>
+    {
+        private readonly CloudStandIn cloud;
+
+        public OpenEditSaveTests(CloudStandIn cloud)
+        {
+            this.cloud = cloud;
+        }
+
+        [Fact]
+        public void OpenEditSaveAndConflict()
+        {
+            var xdgLog = Path.Combine(cloud.DataPath, "xdg-open.log");
+            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", xdgLog);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(cloud.Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            var upload = Path.Combine(cloud.DataPath, "plan.txt");
+            File.WriteAllText(upload, "first plan");
+            var id = JObject.Parse(cloud.Cloud("put", upload)).Value<string>("id");
+            cloud.Cloud("code", "n3-code");
+
+            Logging.DebugLoggingEnabled = true;
+            var container = new Container();
+            Context.RegisterDependencyInjection(container, new Window());
+            container.Options.AllowOverridingRegistrations = true;
+            container.Register<IConfigurationManagerWrapper>(() => cloud, Lifestyle.Singleton);
+            container.Register<IMessageService, RecordedMessages>(Lifestyle.Singleton);
+            container.Register<INetworkState, Online>(Lifestyle.Singleton);
+            // IDialogManager names the WPF TaskDialog, so no implementation of it loads on Mono: the two
+            // classes of this path that take one get none (only messages, recorded here, use it).
+            container.Register<INotificationController>(() => new GrowlNotifications(null) { Title = "NorvaVia" }, Lifestyle.Singleton);
+            container.Register<ISyncedFileFactory>(() => new SyncedFileFactory(container.GetInstance<IFileSessionFactory>(), container.GetInstance<IFileSystem>(),
+                container.GetInstance<ISyncedFileMetadataFactory>(), container.GetInstance<FileChecksumCalculator>(), container.GetInstance<INotificationService>(),
+                container.GetInstance<IMessageService>(), container.GetInstance<IObjectFactory>(), container.GetInstance<ISystemTime>(), container.GetInstance<INetworkState>(),
+                container.GetInstance<IFileExtensionValidator>(), container.GetInstance<IIOManagerFactory>(), null, container.GetInstance<INorvaViaEnvironment>(),
+                container.GetInstance<IMetricsSenderBuilder>()), Lifestyle.Singleton);
+            container.GetInstance<IApplicationContext>().Initialize();
+            var manager = container.GetInstance<IMilarenFileManager>();
+            manager.Initialize();
+
+            manager.LaunchEditorForFile(JObject.FromObject(new { file_id = id, auth_code = "n3-code", timestamp = 1.0 }));
+
+            var opened = File.ReadAllLines(xdgLog).Last();
+            var sha1 = new FileChecksumCalculator();
+            Assert.Equal(Current(id).Value<string>("sha1"), sha1.ComputeFileSha1(opened));
+            try
+            {
+                File.WriteAllText(opened, "plan, edited");
+                Assert.True(Until(() => Versions(id) == 2), "new version uploaded");
+                Assert.Equal(sha1.ComputeFileSha1(opened), Current(id).Value<string>("sha1"));
+
+                File.WriteAllText(upload, "plan, edited in the cloud");
+                cloud.Cloud("put", upload, id);
+                File.WriteAllText(opened, "plan, edited here too");
+                Assert.True(Until(() => Named("plan (1).txt") != null), "new copy made");
+                Assert.Equal(sha1.ComputeFileSha1(opened), Named("plan (1).txt")["versions"].Last.Value<string>("sha1"));
+                Assert.Equal(3, Versions(id));
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(opened), true);
+            }
+        }
+
+        private JObject Meta(string id) => JObject.Parse(File.ReadAllText(Path.Combine(cloud.DataPath, "cloud", "files", id, "meta.json")));
+
+        private JToken Current(string id) => Meta(id)["versions"].Last;
+
+        private int Versions(string id) => Meta(id)["versions"].Count();
+
+        private JObject Named(string name) => Directory.GetDirectories(Path.Combine(cloud.DataPath, "cloud", "files"))
+            .Select(d => Meta(Path.GetFileName(d))).FirstOrDefault(m => m.Value<string>("name") == name);
+
+        private static bool Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 300 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            return condition();
+        }
+
+        private class RecordedMessages : IMessageService
+        {
+            public void ShowMessage(string content, string mainInstruction, MessageButton button, Milaren.Utilities.UI.MessageIcon icon, IDialogManager dialogManager) => Logging.Info("Message: {0} {1}", mainInstruction, content);
+            public int ShowQueryDialog(string message, IDialogManager dialogManager, params string[] options) => 0;
+            public int ShowQueuedQueryDialog(string message, IDialogManager dialogManager, params string[] options) => 0;
+        }
+
+        private class Online : INetworkState
+        {
+            public bool GetIsInternetConnectionAvailable() => true;
+        }
+    }
+}
