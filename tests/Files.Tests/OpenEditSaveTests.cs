@@ -47,13 +47,13 @@ namespace Files.Tests
             var id = JObject.Parse(cloud.Cloud("put", upload)).Value<string>("id");
             cloud.Cloud("code", "n3-code");
 
-            Logging.DebugLoggingEnabled = true;
             var container = new Container();
             Context.RegisterDependencyInjection(container, new Window());
             container.Options.AllowOverridingRegistrations = true;
             container.Register<IConfigurationManagerWrapper>(() => cloud, Lifestyle.Singleton);
             container.Register<IMessageService, RecordedMessages>(Lifestyle.Singleton);
             container.Register<INetworkState, Online>(Lifestyle.Singleton);
+            container.Register<IApplicationContext>(() => new Documents(Path.Combine(cloud.DataPath, "Documents")), Lifestyle.Singleton);
             // IDialogManager names the WPF TaskDialog, so no implementation of it loads on Mono: the two
             // classes of this path that take one get none (only messages, recorded here, use it).
             container.Register<INotificationController>(() => new GrowlNotifications(null) { Title = "NorvaVia" }, Lifestyle.Singleton);
@@ -114,6 +114,13 @@ namespace Files.Tests
             public void ShowMessage(string content, string mainInstruction, MessageButton button, Milaren.Utilities.UI.MessageIcon icon, IDialogManager dialogManager) => Logging.Info("Message: {0} {1}", mainInstruction, content);
             public int ShowQueryDialog(string message, IDialogManager dialogManager, params string[] options) => 0;
             public int ShowQueuedQueryDialog(string message, IDialogManager dialogManager, params string[] options) => 0;
+        }
+
+        private class Documents : IApplicationContext
+        {
+            public Documents(string path) => ApplicationDocumentsPath = path;
+            public string ApplicationDocumentsPath { get; }
+            public void Initialize() => Directory.CreateDirectory(ApplicationDocumentsPath);
         }
 
         private class Online : INetworkState
