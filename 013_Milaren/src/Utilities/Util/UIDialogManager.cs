@@ -12,21 +12,21 @@ namespace Milaren.Utilities.Util
             this.uiInvoker = uiInvoker;
         }
 
-        public void ShowTaskDialog(Func<UI.TaskDialog> createTaskDialog)
+        public void ShowTaskDialog(Func<object> createTaskDialog)
         {
             uiInvoker.Invoke(() =>
             {
-                var dialog = createTaskDialog();
+                var dialog = (UI.TaskDialog)createTaskDialog();
                 dialog.Show();
             });
         }
 
-        public int ShowTaskDialogAndGetSelectedIndex(Func<UI.TaskDialog> createTaskDialog)
+        public int ShowTaskDialogAndGetSelectedIndex(Func<object> createTaskDialog)
         {
             int selectedIndex = 0;
             uiInvoker.Invoke(() =>
             {
-                var dialog = createTaskDialog();
+                var dialog = (UI.TaskDialog)createTaskDialog();
                 dialog.Show();
                 selectedIndex = dialog.SelectedOptionIndex;
             });
