@@ -33,7 +33,7 @@ namespace NorvaVia.Tests
             var card = NorvaViaApp.NewFolder();
             Openssl($"req -x509 -newkey rsa:2048 -nodes -keyout {card}/alice.key -out {card}/alice.crt -days 2 -subj /CN=Alice");
             Openssl($"req -x509 -newkey ec -pkeyopt ec_paramgen_curve:P-256 -nodes -keyout {card}/bob.key -out {card}/bob.crt -days 2 -subj /CN=Bob");
-            Environment.SetEnvironmentVariable("MILAREN_SMARTCARD_DIR", card);
+            System.Environment.SetEnvironmentVariable("MILAREN_SMARTCARD_DIR", card);
 
             var identities = (JObject)JObject.Parse(Handle("{\"lcs-application-name\":\"boxsmartcard\",\"command\":\"listIdentities\"}"))["identities"];
             var algorithms = JObject.Parse(Handle("{\"lcs-application-name\":\"boxsmartcard\",\"command\":\"supportedAlgorithms\"}"))["algorithms"];
@@ -59,7 +59,7 @@ namespace NorvaVia.Tests
             Assert.Equal(string.Empty, handler.Handle("{\"lcs-application-name\":\"nothere\",\"request_type\":\"get_default_application\"}"));
             Assert.Equal(string.Empty, handler.Handle("{\"lcs-application-name\":\"norvavia\",\"request_type\":\"fly\"}"));
             Assert.Equal("{\"errorMessage\":\"UnknownCommand\"}", handler.Handle("{\"lcs-application-name\":\"boxsmartcard\",\"command\":\"fly\"}"));
-            Assert.Equal("{\"errorMessage\":\"ParsingError\"}", handler.Handle("{\"lcs-application-name\":"));
+            Assert.Equal("{\"errorMessage\":\"ParsingError\"}", handler.Handle("not json"));
             Assert.Equal("{\"errorMessage\":\"InvalidParameter\"}", handler.Handle("{\"lcs-application-name\":\"boxsmartcard\",\"command\":\"signHash\",\"identityID\":\"00\"}"));
 
             var deadline = DateTime.Now.AddSeconds(10);
@@ -68,6 +68,24 @@ namespace NorvaVia.Tests
                 System.Threading.Thread.Sleep(100);
             }
             Assert.True(Directory.GetFiles(metrics, "*.json").Length >= before + 5);
+        }
+
+        [Fact]
+        public void ServicesAnswerCommandsOnTheAppsPipe()
+        {
+            var container = NorvaViaApp.Build();
+            var services = container.GetInstance<IServices>().GetServices().Select(type => (IService)container.GetInstance(type)).ToList();
+            services.ForEach(service => service.Start());
+            var replies = new System.Collections.Concurrent.BlockingCollection<string>();
+            var client = new Milaren.Ipc.Pipes.PipeClient(new Milaren.LocalComServiceIntegration.ApplicationSettingsManager(true).GetSettings("norvavia").NamedPipe + Process.GetCurrentProcess().SessionId);
+            client.DataReceived += (s, e) => replies.Add(System.Text.Encoding.UTF8.GetString(e.Data));
+
+            client.Connect(5000, Process.GetCurrentProcess().SessionId);
+            client.Send(System.Text.Encoding.UTF8.GetBytes("{\"lcs-application-name\":\"norvavia\",\"request_type\":\"get_default_application\",\"extension\":\"pdf\"}"));
+
+            Assert.True(replies.TryTake(out var reply, 10000));
+            Assert.Equal("{\"response_type\":\"get_default_application\",\"default_application_name\":{\"pdf\":\"Document Viewer\"}}", reply);
+            services.ForEach(service => service.Stop());
         }
 
         private static void Openssl(string arguments)

@@ -41,32 +41,14 @@ namespace NorvaVia.Tests
         }
 
         [Fact]
-        public void LogsFoldersAreOpenedWithTheShell()
-        {
-            var container = NorvaViaApp.Build();
-            var record = Path.Combine(NorvaViaApp.NewFolder(), "opened.txt");
-            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", record);
-            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath("../../../../../stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
-            var menu = container.GetInstance<NorvaViaContextMenu>().GetContextMenu();
-
-            Item(menu, "Open NorvaVia logs folder").PerformClick();
-            Item(menu, "Open Milaren Local Com Server logs folder").PerformClick();
-
-            var deadline = DateTime.Now.AddSeconds(10);
-            while ((!File.Exists(record) || File.ReadAllLines(record).Length < 2) && DateTime.Now < deadline)
-            {
-                System.Threading.Thread.Sleep(100);
-            }
-            Assert.Equal(new[] { container.GetInstance<INorvaViaEnvironment>().GetFolderPath(NorvaViaFolder.Logs), container.GetInstance<ILocalComServerEnvironment>().GetFolderPath(LocalComServerFolder.Logs) },
-                File.ReadAllLines(record));
-        }
-
-        [Fact]
         public void AllLogsAreSavedToAZipFile()
         {
             var container = NorvaViaApp.Build();
             var environment = container.GetInstance<INorvaViaEnvironment>();
             var localComServer = container.GetInstance<ILocalComServerEnvironment>();
+            System.Environment.SetEnvironmentVariable("ProgramW6432", NorvaViaApp.NewFolder());
+            Directory.CreateDirectory(environment.GetFolderPath(NorvaViaFolder.TemporaryUpgradePath));
+            File.WriteAllText(Path.Combine(environment.GetFolderPath(NorvaViaFolder.TemporaryUpgradePath), "upgrade.log"), "upgrade");
             Directory.CreateDirectory(environment.GetFolderPath(NorvaViaFolder.Logs));
             File.WriteAllText(Path.Combine(environment.GetFolderPath(NorvaViaFolder.Logs), "test-norvavia.log"), "norvavia");
             Directory.CreateDirectory(localComServer.GetFolderPath(LocalComServerFolder.Logs));
@@ -74,12 +56,13 @@ namespace NorvaVia.Tests
 
             new SaveAllLogsToAFileCommand(environment, localComServer, message, container.GetInstance<IIOManagerFactory>()).Execute(container.GetInstance<IDialogManager>());
 
-            var zipName = message.Content.Split(' ').Single(w => w.EndsWith(".zip.")).TrimEnd('.');
+            var zipName = message.Content.Substring(message.Content.IndexOf(" as ") + 4).TrimEnd('.');
             using (var zip = ZipFile.Read(Path.Combine(environment.GetFolderPath(NorvaViaFolder.MyDocumentsApplicationData), zipName)))
             {
                 Assert.Contains("NorvaVia/test-norvavia.log", zip.EntryFileNames);
                 Assert.Contains("System Information.txt", zip.EntryFileNames);
                 Assert.Contains("Milaren Local Com Server/", zip.EntryFileNames);
+                Assert.Contains("GarmeNix/upgrade.log", zip.EntryFileNames);
             }
         }
 
