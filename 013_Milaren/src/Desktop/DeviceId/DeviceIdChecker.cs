@@ -78,6 +78,12 @@ namespace Milaren.Desktop.DeviceId
             try
             {
                 var deviceData                  = new DeviceData();
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                {
+                    // Mono has no WMI: off Windows the machine's id is the one Linux keeps.
+                    deviceData.ComputerSystemProductUUID = new Guid(System.IO.File.ReadAllText("/etc/machine-id").Trim()).ToString().ToUpperInvariant();
+                    return deviceData;
+                }
                 var scope                       = new ManagementScope(String.Format(CultureInfo.InvariantCulture, @"\\{0}\root\CIMV2", "localhost"), null);
                 scope.Connect();
                 var query                       = new ObjectQuery("SELECT UUID FROM Win32_ComputerSystemProduct");
