@@ -26,7 +26,8 @@ namespace Milaren.Utilities.Connectivity
             {
                 try
                 {
-                    response = client.DownloadString(Url);
+                    // The program's appSettings "PingUrl" points the ping elsewhere (the stand-in server off Windows).
+                    response = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PingUrl"] ?? Url);
                 }
                 catch (Exception ex)
                 {
