@@ -93,11 +93,11 @@ namespace Milaren.Ipc.Pipes
 				PipeName,                                           // pipeName
 				PipeDirection.InOut,                                // direction
 				1,                                                  // maxNumberOfServerInstances
-				PipeTransmissionMode.Message,                       // transmissionMode
+				MessagePipeStreamHelper.TransmissionMode,           // transmissionMode
 				PipeOptions.WriteThrough | PipeOptions.Asynchronous,// options. Specify WriteThrough for Message transmission mode.
 				0,                                                  // inBufferSize
 				0,                                                  // outBufferSize
-				PipeSecurity                                        // security settings
+				Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeSecurity : null // security settings (Mono off Windows has no pipe ACLs)
 			);
 
 			return serverPipe;
