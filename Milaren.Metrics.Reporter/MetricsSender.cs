@@ -108,7 +108,7 @@ namespace Milaren.Metrics.Reporter
             var name = $"{DateTime.UtcNow:yyyyMMddHHmmssfff}-{Guid.NewGuid():N}";
             var temporaryPath = Path.Combine(this.metricsFolder, name + ".tmp");
             // Written under another name first, so that a sender never reads a half-written metric.
-            File.WriteAllText(temporaryPath, ToJson(metricName, data), Encoding.UTF8);
+            File.WriteAllText(temporaryPath, ToJson(metricName, data));
             File.Move(temporaryPath, Path.Combine(this.metricsFolder, name + MetricFileExtension));
             this.wakeUp.Set();
         }
