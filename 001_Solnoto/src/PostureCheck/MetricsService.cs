@@ -76,7 +76,7 @@ namespace PostureCheck
                     RegistryView.Registry32,
                     "Software\\Milaren\\Milaren Tools",
                     "InstallationId"
-                ), out var installId))
+                ), out string installId))
             {
                 return installId;
             }
@@ -91,7 +91,7 @@ namespace PostureCheck
                     RegistryView.Registry32,
                     "Software\\Milaren\\Milaren Tools",
                     "Environment"
-                ), out var environment))
+                ), out string environment))
             {
                 Logging.Info("There was an Environment set up: " + environment);
                 return environment;

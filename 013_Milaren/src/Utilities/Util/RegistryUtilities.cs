@@ -11,6 +11,10 @@ namespace Milaren.Utilities.Util
         private readonly RegistryView? defaultView;
         private readonly RegistryExceptionHandler registryExceptionHandler;
 
+        public RegistryUtilities() : this(RegistryHive.CurrentUser)
+        {
+        }
+
         public RegistryUtilities(RegistryHive defaultHive, RegistryView? defaultView = null, RegistryExceptionHandler registryExceptionHandler = null)
         {
             this.defaultHive = defaultHive;
@@ -89,6 +93,11 @@ namespace Milaren.Utilities.Util
         /// Gets the value named by (hive, view, key path, value name).
         /// </summary>
         public bool GetValue(Tuple<RegistryHive, RegistryView, string, string> key, out int result)
+        {
+            return this.GetValue(key.Item3, key.Item4, out result, key.Item1, key.Item2);
+        }
+
+        public bool GetValue(Tuple<RegistryHive, RegistryView, string, string> key, out string result)
         {
             return this.GetValue(key.Item3, key.Item4, out result, key.Item1, key.Item2);
         }
