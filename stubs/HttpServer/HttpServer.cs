@@ -63,7 +63,7 @@ namespace HttpServer
         public IHttpResponse Response { get; }
     }
 
-    /// <summary>Listens on one address and port and raises RequestReceived for each request on a pool thread.</summary>
+    /// <summary>Listens on one address and port (a loopback address also as localhost) and raises RequestReceived for each request on a pool thread.</summary>
     public class HttpServer
     {
         private HttpListener listener;
@@ -74,6 +74,10 @@ namespace HttpServer
         {
             listener = new HttpListener();
             listener.Prefixes.Add($"http://{address}:{port}/");
+            if (IPAddress.IsLoopback(address))
+            {
+                listener.Prefixes.Add($"http://localhost:{port}/");
+            }
             listener.Start();
             listener.BeginGetContext(OnContext, listener);
         }
