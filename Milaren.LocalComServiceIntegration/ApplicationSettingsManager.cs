@@ -28,7 +28,7 @@ namespace Milaren.LocalComServiceIntegration
         public ApplicationSettingsManager(bool perMachine)
         {
             registryUtilities = new RegistryUtilities(perMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser);
-            folder = Path.GetDirectoryName(typeof(ApplicationSettingsManager).Assembly.Location);
+            folder = Path.GetDirectoryName(new Uri(typeof(ApplicationSettingsManager).Assembly.CodeBase).LocalPath);
         }
 
         public ApplicationSettings GetSettings(string applicationName)

@@ -25,7 +25,7 @@ namespace LocalComServer.Tests
         {
             Server = new WebServer(new LocalComServerEnvironmentPerMachine(), new ApplicationSettingsManager(true), new MilarenRequestHandlerFactoryPerMachine());
             Server.StartServer();
-            typeof(PostureCheck.MetricsService).Assembly.GetType("PostureCheck.Program")
+            Assembly.Load("PostureCheck").GetType("PostureCheck.Program")
                 .GetMethod("InitializePipe", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { "posture_check_pipe" });
         }
