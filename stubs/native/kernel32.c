@@ -15,6 +15,7 @@ int GetNamedPipeServerProcessId(intptr_t pipe, uint32_t *serverProcessId)
     *serverProcessId = (uint32_t)cred.pid;
     return 1;
 }
+
 #include <stdlib.h>
 /* SetDllDirectoryW: keeps the directory added to the DLL search path (UTF-16, NULL or "" resets). */
 static uint16_t *dll_directory;
