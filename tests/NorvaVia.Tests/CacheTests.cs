@@ -16,7 +16,9 @@ namespace NorvaVia.Tests
             var metadata = new SyncedFileMetadata(folder, fileSystem, time);
             metadata.WriteFileId(fileId);
             metadata.WriteFileName(fileId + ".docx");
+            Directory.CreateDirectory(Path.Combine(folder, "temp"));
             File.WriteAllText(Path.Combine(folder, fileId + ".docx"), "content");
+            metadata.WriteSyncedSha1(new Milaren.Utilities.IO.FileChecksumCalculator().ComputeFileSha1(Path.Combine(folder, fileId + ".docx")));
             File.SetLastWriteTime(Path.Combine(folder, fileId + ".docx"), lastWrite);
             if (deleted)
             {
@@ -28,6 +30,9 @@ namespace NorvaVia.Tests
         [Fact]
         public void StartDropsDeletedAndOldCachedFilesAndKeepsRecentOnes()
         {
+            // A documents folder of its own (LOCALAPPDATA set, as on Windows: the local application data folder).
+            System.Environment.SetEnvironmentVariable("LOCALAPPDATA", "set");
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", NorvaViaApp.NewFolder());
             var container = NorvaViaApp.Build();
             var context = container.GetInstance<IApplicationContext>();
             context.Initialize();

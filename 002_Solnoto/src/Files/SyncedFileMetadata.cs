@@ -38,6 +38,7 @@ namespace Solnoto.Files
             if (!milarenMetadataFolder.Exists)
             {
                 milarenMetadataFolder.Create();
+                milarenMetadataFolder.Refresh(); // Mono keeps the state read before Create
 
                 milarenMetadataFolder.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
 
