@@ -82,6 +82,28 @@ namespace NorvaVia.Tests
         }
 
         [Fact]
+        public void DebugLoggingFollowsTheRegistryWhileRunning()
+        {
+            var environment = NorvaViaApp.Build().GetInstance<INorvaViaEnvironment>();
+            environment.SetDebugLogging(false);
+            Logging.DebugLoggingEnabled = false;
+            // As Context starts it, with its ConfigureDebugLogging.
+            var monitor = new Solnoto.Services.NorvaViaRegistryKeyMonitorService(() => Logging.DebugLoggingEnabled = environment.GetDebugLogging());
+            monitor.Start();
+
+            environment.SetDebugLogging(true);
+            var deadline = DateTime.Now.AddSeconds(10);
+            while (!Logging.DebugLoggingEnabled && DateTime.Now < deadline)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            monitor.Stop();
+            environment.SetDebugLogging(false);
+
+            Assert.True(Logging.DebugLoggingEnabled);
+        }
+
+        [Fact]
         public void QuitStopsTheRegisteredServices()
         {
             var container = NorvaViaApp.Build();
