@@ -9,8 +9,6 @@
  */
 using NorvaVia.Abstractions;
 using NorvaVia.Environment.PerMachine;
-using NorvaVia.UpgradeService.Diagnostics;
-using NorvaVia.UpgradeService.Util;
 using Milaren.Metrics.Reporter;
 using Milaren.Utilities.Util;
 using Microsoft.Win32;
@@ -61,7 +59,7 @@ namespace NorvaVia.UpgradeService.PerMachine
                 Stopwatch watch = new Stopwatch();
                 watch.Start();
                 environment = new NorvaViaEnvironmentPerMachine();
-                UpgradeService upgradeService = new UpgradeService(environment, new RegistryUtilities(), new Upgrade().GetType());
+                UpgradeService upgradeService = new UpgradeService(environment, new Upgrade().GetType(), new FileOperations());
                 // A new Thread is a foreground thread by default, so OnStart returns while the
                 // worker keeps running and keeps the process alive.
                 Thread thread = new Thread(new ThreadStart(upgradeService.Start));
@@ -99,8 +97,8 @@ namespace NorvaVia.UpgradeService.PerMachine
             {
                 Solnoto.Logging.Log("Sending Upgrade Service Start Time metric to ingestion metric endpoint.");
                 Dictionary<string, string> data = GetServiceStartMetricData(watch.ElapsedMilliseconds.ToString(), string.Format("Elapsed time to start service: {0}", watch.Elapsed), true, string.Empty, Process.GetCurrentProcess().VirtualMemorySize64.ToString(), Process.GetCurrentProcess().TotalProcessorTime.TotalMilliseconds.ToString());
-                data.Add("environment", upgradeService.GetEnvironment(true));
-                data.Add("installation_id", upgradeService.GetInstallationId(true));
+                data.Add("environment", environment.GetEnvironment());
+                data.Add("installation_id", Milaren.Desktop.DeviceId.DeviceIdHelper.GetInstallationId(true));
                 MetricsSender.SendMetricToJsonGen204Async("UpgradeServiceStartTime", data, environment.GetMetricsEndpoint());
             }
         }
@@ -188,7 +186,7 @@ namespace NorvaVia.UpgradeService.PerMachine
         private string GetInstallationId()
         {
             string installationIdData;
-            if (new RegistryUtilities().GetValue(Tuple.Create(RegistryHive.CurrentUser, RegistryView.Registry32, MilarenToolsRegistryLocation, InstallationIdRegistryKey), out installationIdData))
+            if (new RegistryUtilities(RegistryHive.CurrentUser).GetValue(MilarenToolsRegistryLocation, InstallationIdRegistryKey, out installationIdData, null, RegistryView.Registry32))
             {
                 return installationIdData;
             };

@@ -119,7 +119,7 @@ namespace NorvaVia.UpgradeService
         /// <param name="fileOperations">File Wrapper class to Operations</param>
         public UpgradeService(INorvaViaEnvironment environment, Type upgradeType, FileOperations fileOperations)
         {
-            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.machine : Metric.InstalationTypes.user;
+            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.PerMachine : Metric.InstalationTypes.PerUser;
             this.environment = environment;
             this.upgradeType = upgradeType;
             this.upgradeMetric = new AutoUpgradeMetric(this.installationType);
@@ -142,7 +142,7 @@ namespace NorvaVia.UpgradeService
         /// <param name="fileOperations">File Wrapper class to Operations</param>
         public UpgradeService(INorvaViaEnvironment environment, Type upgradeType, IMetricsSender metricsSender, DeviceIdManager deviceIdManager, FileOperations fileOperations)
         {
-            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.machine : Metric.InstalationTypes.user;
+            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.PerMachine : Metric.InstalationTypes.PerUser;
             this.deviceIdManager = deviceIdManager;
             this.metricSender = metricsSender;
             this.environment = environment;
@@ -520,7 +520,7 @@ namespace NorvaVia.UpgradeService
             try
             {
                 int dontUpgradeValue;
-                return !this.environment.GetRegistryValue(NorvaViaRegistryValueName.DontUpgrade, out dontUpgradeValue) || (dontUpgradeValue != 1);
+                return !this.environment.GetRegistryValue(NorvaViaRegistryValueName.AutoUpgradesDisabled, out dontUpgradeValue) || (dontUpgradeValue != 1);
             }
             catch (Exception ex)
             {
@@ -539,7 +539,7 @@ namespace NorvaVia.UpgradeService
             try
             {
                 string autoupgradeURL;
-                if (this.environment.GetRegistryValue(NorvaViaRegistryValueName.AutoUpgradeURL, out autoupgradeURL) && !string.IsNullOrEmpty(autoupgradeURL))
+                if (this.environment.GetRegistryValue(NorvaViaRegistryValueName.AutoUpgradesURL, out autoupgradeURL) && !string.IsNullOrEmpty(autoupgradeURL))
                 {
                     return autoupgradeURL;
                 }
@@ -797,6 +797,11 @@ namespace NorvaVia.UpgradeService
 
         private static void LockDownInstallerDirectoryPermissions(string folderPath)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return; // Mono off Windows has no access control lists
+            }
+
             var security = new DirectorySecurity();
 
             security.AddAccessRule(new FileSystemAccessRule(
