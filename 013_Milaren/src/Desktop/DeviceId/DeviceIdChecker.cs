@@ -78,6 +78,11 @@ namespace Milaren.Desktop.DeviceId
             try
             {
                 var deviceData                  = new DeviceData();
+                if (Environment.OSVersion.Platform == PlatformID.Unix) // Mono has no WMI: the machine id stands for the UUID
+                {
+                    deviceData.ComputerSystemProductUUID = System.IO.File.ReadAllText("/etc/machine-id").Trim();
+                    return deviceData;
+                }
                 var scope                       = new ManagementScope(String.Format(CultureInfo.InvariantCulture, @"\\{0}\root\CIMV2", "localhost"), null);
                 scope.Connect();
                 var query                       = new ObjectQuery("SELECT UUID FROM Win32_ComputerSystemProduct");
