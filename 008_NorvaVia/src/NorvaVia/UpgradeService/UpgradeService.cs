@@ -119,7 +119,7 @@ namespace NorvaVia.UpgradeService
         /// <param name="fileOperations">File Wrapper class to Operations</param>
         public UpgradeService(INorvaViaEnvironment environment, Type upgradeType, FileOperations fileOperations)
         {
-            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.PerMachine : Metric.InstalationTypes.PerUser;
+            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.machine : Metric.InstalationTypes.user;
             this.environment = environment;
             this.upgradeType = upgradeType;
             this.upgradeMetric = new AutoUpgradeMetric(this.installationType);
@@ -142,7 +142,7 @@ namespace NorvaVia.UpgradeService
         /// <param name="fileOperations">File Wrapper class to Operations</param>
         public UpgradeService(INorvaViaEnvironment environment, Type upgradeType, IMetricsSender metricsSender, DeviceIdManager deviceIdManager, FileOperations fileOperations)
         {
-            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.PerMachine : Metric.InstalationTypes.PerUser;
+            this.installationType = environment.IsPerMachine() ? Metric.InstalationTypes.machine : Metric.InstalationTypes.user;
             this.deviceIdManager = deviceIdManager;
             this.metricSender = metricsSender;
             this.environment = environment;
