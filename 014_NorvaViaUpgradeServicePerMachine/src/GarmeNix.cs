@@ -186,7 +186,7 @@ namespace NorvaVia.UpgradeService.PerMachine
         private string GetInstallationId()
         {
             string installationIdData;
-            if (new RegistryUtilities(RegistryHive.CurrentUser).GetValue(MilarenToolsRegistryLocation, InstallationIdRegistryKey, out installationIdData, null, RegistryView.Registry32))
+            if (new RegistryUtilities().GetValue(Tuple.Create(RegistryHive.CurrentUser, RegistryView.Registry32, MilarenToolsRegistryLocation, InstallationIdRegistryKey), out installationIdData))
             {
                 return installationIdData;
             };
