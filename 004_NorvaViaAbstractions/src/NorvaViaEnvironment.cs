@@ -11,9 +11,9 @@ namespace NorvaVia.Abstractions
 {
     public enum NorvaViaFolder
     {
-        LogFiles,
-        UpgradeService,
-        Desktop
+        Logs,
+        TemporaryUpgradePath,
+        MyDocumentsApplicationData
     };
 
     public enum NorvaViaRegistryValueName
@@ -130,14 +130,14 @@ namespace NorvaVia.Abstractions
         {
             switch (folder)
             {
-                case NorvaViaFolder.LogFiles:
+                case NorvaViaFolder.Logs:
                     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Milaren", "NorvaVia", "Logs");
 
-                case NorvaViaFolder.UpgradeService:
+                case NorvaViaFolder.TemporaryUpgradePath:
                     return GetUpgradeServiceFolderPath();
 
-                case NorvaViaFolder.Desktop:
-                    return Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                case NorvaViaFolder.MyDocumentsApplicationData:
+                    return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             }
             throw new NotImplementedException();
         }
@@ -149,7 +149,7 @@ namespace NorvaVia.Abstractions
 
         public string GetInstallerLogsPath()
         {
-            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsInstallerLogsFolder);
+            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsInstallerLogsFolder.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace NorvaVia.Abstractions
         /// <returns> Resolved full path.</returns>
         public string GetMetricDataBasePath()
         {
-            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsMetricsFolder);
+            return Path.Combine(Environment.GetFolderPath(GetAppDataFolder()), MilarenToolsMetricsFolder.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         public string GetMetricsEndpoint()
