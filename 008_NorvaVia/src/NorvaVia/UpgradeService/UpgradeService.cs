@@ -520,7 +520,7 @@ namespace NorvaVia.UpgradeService
             try
             {
                 int dontUpgradeValue;
-                return !this.environment.GetRegistryValue(NorvaViaRegistryValueName.DontUpgrade, out dontUpgradeValue) || (dontUpgradeValue != 1);
+                return !this.environment.GetRegistryValue(NorvaViaRegistryValueName.AutoUpgradesDisabled, out dontUpgradeValue) || (dontUpgradeValue != 1);
             }
             catch (Exception ex)
             {
@@ -539,7 +539,7 @@ namespace NorvaVia.UpgradeService
             try
             {
                 string autoupgradeURL;
-                if (this.environment.GetRegistryValue(NorvaViaRegistryValueName.AutoUpgradeURL, out autoupgradeURL) && !string.IsNullOrEmpty(autoupgradeURL))
+                if (this.environment.GetRegistryValue(NorvaViaRegistryValueName.AutoUpgradesURL, out autoupgradeURL) && !string.IsNullOrEmpty(autoupgradeURL))
                 {
                     return autoupgradeURL;
                 }
@@ -797,6 +797,11 @@ namespace NorvaVia.UpgradeService
 
         private static void LockDownInstallerDirectoryPermissions(string folderPath)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return; // Mono off Windows has no access control lists
+            }
+
             var security = new DirectorySecurity();
 
             security.AddAccessRule(new FileSystemAccessRule(
