@@ -104,6 +104,26 @@ namespace NorvaVia.Tests
         }
 
         [Fact]
+        public void LogsFoldersAreOpenedWithTheShell()
+        {
+            var opened = Path.Combine(NorvaViaApp.NewFolder(), "opened.log");
+            System.Environment.SetEnvironmentVariable("XDG_OPEN_LOG", opened);
+            System.Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs")) + ":" + System.Environment.GetEnvironmentVariable("PATH"));
+            var container = NorvaViaApp.Build();
+            var menu = container.GetInstance<NorvaViaContextMenu>().GetContextMenu();
+
+            Item(menu, "Open NorvaVia logs folder").PerformClick();
+            Item(menu, "Open Milaren Local Com Server logs folder").PerformClick();
+
+            for (var i = 0; i < 50 && (!File.Exists(opened) || File.ReadAllLines(opened).Length < 2); i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(new[]
+            {
+                container.GetInstance<INorvaViaEnvironment>().GetFolderPath(NorvaViaFolder.Logs),
+                container.GetInstance<ILocalComServerEnvironment>().GetFolderPath(LocalComServerFolder.Logs)
+            }, File.ReadAllLines(opened));
+        }
+
+        [Fact]
         public void QuitStopsTheRegisteredServices()
         {
             var container = NorvaViaApp.Build();

@@ -12,6 +12,7 @@ using Solnoto.Extensions;
 using Solnoto.Files;
 using Solnoto.Notifications;
 using Solnoto.Properties;
+using Solnoto.Util;
 
 namespace Solnoto.ContextMenu
 {
@@ -102,7 +103,7 @@ namespace Solnoto.ContextMenu
                 Text = Resources.OpenNorvaViaLogsFolderMenuOptionText,
             };
 
-            menuItem.Click += (sender, e) => System.Diagnostics.Process.Start(norvaViaEnvironment.GetFolderPath(NorvaViaFolder.Logs));
+            menuItem.Click += (sender, e) => Shell.Open(norvaViaEnvironment.GetFolderPath(NorvaViaFolder.Logs));
 
             return menuItem;
         }
@@ -114,7 +115,7 @@ namespace Solnoto.ContextMenu
                 Text = Resources.OpenMilarenLocalComServerLogsFolderMenuOptionText,
             };
 
-            menuItem.Click += (sender, e) => System.Diagnostics.Process.Start(localComServerEnvironment.GetFolderPath(LocalComServerFolder.Logs));
+            menuItem.Click += (sender, e) => Shell.Open(localComServerEnvironment.GetFolderPath(LocalComServerFolder.Logs));
 
             return menuItem;
         }
