@@ -1,6 +1,6 @@
-/* Stand-in for the Windows winhttp.dll (not the real library): the current user's proxy settings,
- * read from the environment (http_proxy, no_proxy). No auto-config script is ever named, so the
- * session and script functions only report failure. */
+/* Stand-in for the Windows winhttp.dll call the suite P/Invokes (not the real WinHTTP): the current
+   user's proxy settings, read from the environment (http_proxy, no_proxy) instead of Internet Options.
+   No auto-config script is named, so the WinHTTP session calls that evaluate one are never reached. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
@@ -12,39 +12,32 @@ typedef struct {
     uint16_t *lpszProxyBypass;
 } WINHTTP_CURRENT_USER_IE_PROXY_CONFIG;
 
-/* A UTF-16 copy of an ASCII environment value, freed by the caller with free (Marshal.FreeHGlobal). */
-static uint16_t *wide_env(const char *name)
+/* A UTF-16 copy (freed by the caller with free, as Marshal.FreeHGlobal does on Mono), NULL for none. */
+static uint16_t *wide(const char *s)
 {
-    const char *value = getenv(name);
-    if (value == NULL || *value == '\0')
+    if (!s || !*s)
         return NULL;
-    size_t n = strlen(value);
-    uint16_t *wide = malloc((n + 1) * sizeof(uint16_t));
+    size_t n = strlen(s);
+    uint16_t *w = malloc((n + 1) * sizeof *w);
     for (size_t i = 0; i <= n; i++)
-        wide[i] = (unsigned char)value[i];
-    return wide;
+        w[i] = (unsigned char)s[i];
+    return w;
 }
 
-int32_t WinHttpGetIEProxyConfigForCurrentUser(WINHTTP_CURRENT_USER_IE_PROXY_CONFIG *config)
+int WinHttpGetIEProxyConfigForCurrentUser(WINHTTP_CURRENT_USER_IE_PROXY_CONFIG *config)
 {
+    const char *proxy = getenv("http_proxy");
+    char host[1024] = "";
+    if (proxy) {
+        const char *p = strstr(proxy, "://");
+        strncpy(host, p ? p + 3 : proxy, sizeof host - 1);
+        size_t n = strlen(host);
+        if (n && host[n - 1] == '/')
+            host[n - 1] = 0;
+    }
     config->fAutoDetect = 0;
     config->lpszAutoConfigUrl = NULL;
-    config->lpszProxy = wide_env("http_proxy");
-    config->lpszProxyBypass = wide_env("no_proxy");
+    config->lpszProxy = wide(host);
+    config->lpszProxyBypass = wide(getenv("no_proxy"));
     return 1;
-}
-
-void *WinHttpOpen(const uint16_t *agent, uint32_t accessType, const uint16_t *proxy, const uint16_t *bypass, uint32_t flags)
-{
-    return NULL;
-}
-
-int32_t WinHttpCloseHandle(void *handle)
-{
-    return 1;
-}
-
-int32_t WinHttpGetProxyForUrl(void *session, const uint16_t *url, void *options, void *proxyInfo)
-{
-    return 0;
 }
