@@ -1,3 +1,4 @@
+using Xunit;
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -13,6 +14,12 @@ namespace Files.Tests
     /// The stand-in server (stubs/server) on a free port with its own data folder, and the "api/v2"
     /// settings that point the V2 client at it.
     /// </summary>
+    /// <summary>One cloud stand-in for all the tests: the client's settings are read once per process.</summary>
+    [CollectionDefinition("cloud")]
+    public class CloudCollection : ICollectionFixture<CloudStandIn>
+    {
+    }
+
     public sealed class CloudStandIn : IDisposable, IConfigurationManagerWrapper
     {
         private readonly Process server;

@@ -27,7 +27,8 @@ namespace Files.Tests
     /// the cloud copy moved on (new copy). Messages are recorded instead of shown; the connectivity ping
     /// answers online.
     /// </summary>
-    public class OpenEditSaveTests : IClassFixture<CloudStandIn>
+    [Collection("cloud")]
+    public class OpenEditSaveTests
     {
         private readonly CloudStandIn cloud;
 
@@ -54,19 +55,14 @@ namespace Files.Tests
             container.Register<IMessageService, RecordedMessages>(Lifestyle.Singleton);
             container.Register<INetworkState, Online>(Lifestyle.Singleton);
             container.Register<IApplicationContext>(() => new Documents(Path.Combine(cloud.DataPath, "Documents")), Lifestyle.Singleton);
-            // IDialogManager names the WPF TaskDialog, so no implementation of it loads on Mono: the two
-            // classes of this path that take one get none (only messages, recorded here, use it).
-            container.Register<INotificationController>(() => new GrowlNotifications(null) { Title = "NorvaVia" }, Lifestyle.Singleton);
-            container.Register<ISyncedFileFactory>(() => new SyncedFileFactory(container.GetInstance<IFileSessionFactory>(), container.GetInstance<IFileSystem>(),
-                container.GetInstance<ISyncedFileMetadataFactory>(), container.GetInstance<FileChecksumCalculator>(), container.GetInstance<INotificationService>(),
-                container.GetInstance<IMessageService>(), container.GetInstance<IObjectFactory>(), container.GetInstance<ISystemTime>(), container.GetInstance<INetworkState>(),
-                container.GetInstance<IFileExtensionValidator>(), container.GetInstance<IIOManagerFactory>(), null, container.GetInstance<INorvaViaEnvironment>(),
-                container.GetInstance<IMetricsSenderBuilder>()), Lifestyle.Singleton);
             container.GetInstance<IApplicationContext>().Initialize();
             var manager = container.GetInstance<IMilarenFileManager>();
             manager.Initialize();
 
-            manager.LaunchEditorForFile(JObject.FromObject(new { file_id = id, auth_code = "n3-code", timestamp = 1.0 }));
+            // The download reports to the notification windows on this (the UI) thread, whose messages Until pumps.
+            var launch = System.Threading.Tasks.Task.Run(() => manager.LaunchEditorForFile(JObject.FromObject(new { file_id = id, auth_code = "n3-code", timestamp = 1.0 })));
+            Assert.True(Until(() => launch.IsCompleted), "opened");
+            launch.Wait();
 
             var opened = File.ReadAllLines(xdgLog).Last();
             var sha1 = new FileChecksumCalculator();
@@ -103,6 +99,7 @@ namespace Files.Tests
         {
             for (var i = 0; i < 300 && !condition(); i++)
             {
+                System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(100);
             }
 

@@ -15,7 +15,8 @@ namespace Files.Tests
     /// V2Api on the file sessions of FileSessionFactory, joined as the app's container joins them,
     /// against the cloud stand-in.
     /// </summary>
-    public class V2ApiTests : IClassFixture<CloudStandIn>
+    [Collection("cloud")]
+    public class V2ApiTests
     {
         private readonly CloudStandIn cloud;
         private readonly FileSessionFactory factory;
