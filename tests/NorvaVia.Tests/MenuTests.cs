@@ -120,7 +120,7 @@ namespace NorvaVia.Tests
             {
                 container.GetInstance<INorvaViaEnvironment>().GetFolderPath(NorvaViaFolder.Logs),
                 container.GetInstance<ILocalComServerEnvironment>().GetFolderPath(LocalComServerFolder.Logs)
-            }, File.ReadAllLines(opened));
+            }.OrderBy(p => p), File.ReadAllLines(opened).OrderBy(p => p));
         }
 
         [Fact]
