@@ -22,7 +22,7 @@ namespace Solnoto.Commands
         public string Handle(string message)
         {
             string result = string.Empty;
-            MilarenComponent.Components component = MilarenComponent.Components.NorvaViaWindows;
+            MilarenComponent.Components component = MilarenComponent.Components.NorvaVia;
 
             try
             {

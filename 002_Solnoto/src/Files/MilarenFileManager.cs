@@ -173,7 +173,7 @@ namespace Solnoto.Files
             stopwatch.Start();
             var installationType = environment.IsPerMachine() ? Metric.InstalationTypes.PerMachine : Metric.InstalationTypes.PerUser;
             var localeMetric = new OSLocaleMetric(installationType);
-            var metric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows, installationType, !string.IsNullOrEmpty(jsonRequest.Value<string>("shared_link"))) { Result = Metric.Results.Success };
+            var metric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Solnoto, installationType, !string.IsNullOrEmpty(jsonRequest.Value<string>("shared_link"))) { Result = Metric.Results.Success };
             metric.Watch.Start();
         
             if (!string.IsNullOrWhiteSpace(jsonRequest.Value<string>("timestamp")))
@@ -324,7 +324,7 @@ namespace Solnoto.Files
             }
             catch (ArgumentException e)
             {
-                var badRequestMetric = new BadRequestMetric(environment.GetEnvironment(), Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows, installationType, e.ToString());
+                var badRequestMetric = new BadRequestMetric(environment.GetEnvironment(), Milaren.Utilities.MilarenComponent.Components.Solnoto, installationType, e.ToString());
                 if (milarenUser != null)
                 {
                     badRequestMetric.UserId = milarenUser.Id;

@@ -182,7 +182,7 @@ namespace Solnoto.Files
 
 
                 //Open file performance metric
-                this.OpenFileMetric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows,
+                this.OpenFileMetric = new OpenWithPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Edit,
                     this.installationType, this.SharedLink != null);
                 this.OpenFileMetric.ElapsedMillisecondsToReciveRequest =
                     DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
@@ -697,7 +697,7 @@ namespace Solnoto.Files
 
             this.WaitUntilInternetConnectionIsAvailable(false);
 
-            var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows,
+            var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Edit,
                     this.installationType, this.SharedLink != null) { Result = Metric.Results.Error };
             if (milarenUser != null)
             {
@@ -925,7 +925,7 @@ namespace Solnoto.Files
                 var ex2 = (ex is TimeoutException && ex.InnerException != null) ? ex.InnerException : ex;
                 Logging.LogException(ex2, string.Empty, Logging.LogLevel.Error);
                 
-                var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.NorvaViaWindows, this.installationType, this.SharedLink != null)
+                var uploadMetric = new UploadPerformanceMetric(Milaren.Utilities.MilarenComponent.Components.Edit, this.installationType, this.SharedLink != null)
                 {
                     Result = Metric.Results.Error,
                     ElapsedTimeToCopyFile = sw.ElapsedMilliseconds,

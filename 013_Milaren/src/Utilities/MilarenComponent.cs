@@ -75,7 +75,14 @@ namespace Milaren.Utilities
             [Description("Milaren SmartCard")]
             MilarenSmartCard,
             [Description("Unknown")]
-            Unknown
+            Unknown,
+            // Names of the same component that callers of other versions use.
+            [Description("Edit")]
+            Edit,
+            [Description("Solnoto")]
+            Solnoto,
+            [Description("NorvaVia")]
+            NorvaVia
         }
     }
 }
