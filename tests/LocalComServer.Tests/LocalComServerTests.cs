@@ -89,6 +89,7 @@ namespace LocalComServer.Tests
             var message = JObject.Parse(await received.Task);
             Assert.True((bool)message["require_consent"]);
             Assert.Equal("https://app.example.com", (string)message["origin"]);
+            Assert.Equal("norvavia", (string)message["lcs-application-name"]);
             pipe.Stop();
         }
 
@@ -110,7 +111,7 @@ namespace LocalComServer.Tests
         [InlineData("/application_request?application=PostureCheck", "http://app.example.com", HttpStatusCode.Forbidden)]
         [InlineData("/application_request?application=PostureCheck", null, HttpStatusCode.Forbidden)]
         [InlineData("/application_request?application=nothing", "https://app.example.com", HttpStatusCode.BadRequest)]
-        [InlineData("/application_request?application=boxsmartcard", "https://app.example.com", HttpStatusCode.NotFound)]
+        [InlineData("/application_request?application=norvavia", "https://app.example.com", HttpStatusCode.NotFound)]
         public async Task RequestErrors_AnswerWithStatusAndJson(string path, string origin, HttpStatusCode expected)
         {
             var (status, body) = await Send(HttpMethod.Post, path, "{}", origin);

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
@@ -71,21 +72,31 @@ namespace NorvaVia.Tests
         }
 
         [Fact]
-        public void ServicesAnswerCommandsOnTheAppsPipe()
+        public void PageRequestsReachTheAppsCommandsThroughTheLocalComServer()
         {
             var container = NorvaViaApp.Build();
             var services = container.GetInstance<IServices>().GetServices().Select(type => (IService)container.GetInstance(type)).ToList();
             services.ForEach(service => service.Start());
-            var replies = new System.Collections.Concurrent.BlockingCollection<string>();
-            var client = new Milaren.Ipc.Pipes.PipeClient(new Milaren.LocalComServiceIntegration.ApplicationSettingsManager(true).GetSettings("norvavia").NamedPipe + Process.GetCurrentProcess().SessionId);
-            client.DataReceived += (s, e) => replies.Add(System.Text.Encoding.UTF8.GetString(e.Data));
+            var server = new Milaren.LocalComCore.WebServer(new Milaren.LocalComServer.Environment.PerMachine.LocalComServerEnvironmentPerMachine(),
+                new Milaren.LocalComServiceIntegration.ApplicationSettingsManager(true), new Milaren.LocalComCore.MilarenRequestHandlerFactoryPerMachine());
+            server.StartServer();
+            string Request(string application, string body)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Post, $"http://127.0.0.1:{Milaren.LocalComCore.WebServer.DefaultPort}/application_request?application={application}") { Content = new StringContent(body) };
+                request.Headers.Add("Origin", "https://app.example.com");
+                return new HttpClient().SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+            }
 
-            client.Connect(5000, Process.GetCurrentProcess().SessionId);
-            client.Send(System.Text.Encoding.UTF8.GetBytes("{\"lcs-application-name\":\"norvavia\",\"request_type\":\"get_default_application\",\"extension\":\"pdf\"}"));
-
-            Assert.True(replies.TryTake(out var reply, 10000));
-            Assert.Equal("{\"response_type\":\"get_default_application\",\"default_application_name\":{\"pdf\":\"Document Viewer\"}}", reply);
-            services.ForEach(service => service.Stop());
+            try
+            {
+                Assert.Equal("{\"response_type\":\"get_default_application\",\"default_application_name\":{\"pdf\":\"Document Viewer\"}}", Request("norvavia", "{\"request_type\":\"get_default_application\",\"extension\":\"pdf\"}"));
+                Assert.Equal("{\"errorMessage\":\"UnknownCommand\"}", Request("boxsmartcard", "{\"command\":\"fly\"}"));
+            }
+            finally
+            {
+                server.StopServer();
+                services.ForEach(service => service.Stop());
+            }
         }
 
         private static void Openssl(string arguments)

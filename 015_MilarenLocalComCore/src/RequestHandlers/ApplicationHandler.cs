@@ -9,6 +9,7 @@ using HttpServer;
 using Milaren.Ipc.Pipes;
 using Milaren.LocalComCore.RequestValidators;
 using Milaren.LocalComServiceIntegration;
+using Milaren.Utilities;
 using Solnoto;
 
 namespace Milaren.LocalComCore.RequestHandlers {
@@ -78,7 +79,7 @@ namespace Milaren.LocalComCore.RequestHandlers {
         if (responseBehavior == ResponseBehavior.RespondUponConnect) {
           response.SendJson(new { Status = "success" });
         }
-        client.Send(Encoding.UTF8.GetBytes(data));
+        client.Send(Encoding.UTF8.GetBytes(MilarenComponent.AddComponentNameToRequest(data, applicationSettings.ApplicationName)));
         var answered = reply.Task.Wait(ApplicationResponseTimeoutMs) && reply.Task.Result != null;
         if (responseBehavior == ResponseBehavior.RespondUponApplicationResponse) {
           if (!answered) {
