@@ -39,12 +39,13 @@ namespace Solnoto
 
         public Context()
         {
-            Logging.Log("========== NorvaVia v" + Application.ProductVersion + " ==========", Logging.LogLevel.Info);
-            Logging.Log("Command Line: " + Environment.CommandLine, Logging.LogLevel.Info);
             this.HiddenWindow = new Window();
 
             this.container = new Container();
             RegisterDependencyInjection(this.container, this.HiddenWindow);
+            Logging.Folder = this.container.GetInstance<INorvaViaEnvironment>().GetFolderPath(NorvaViaFolder.Logs);
+            Logging.Log("========== NorvaVia v" + Application.ProductVersion + " ==========", Logging.LogLevel.Info);
+            Logging.Log("Command Line: " + Environment.CommandLine, Logging.LogLevel.Info);
 
             if (this.container.GetInstance<INorvaViaEnvironment>().IsFedRampEnabled())
             {

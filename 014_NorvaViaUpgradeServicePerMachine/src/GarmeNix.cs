@@ -59,6 +59,7 @@ namespace NorvaVia.UpgradeService.PerMachine
                 Stopwatch watch = new Stopwatch();
                 watch.Start();
                 environment = new NorvaViaEnvironmentPerMachine();
+                Solnoto.Logging.Folder = environment.GetFolderPath(NorvaViaFolder.TemporaryUpgradePath);
                 UpgradeService upgradeService = new UpgradeService(environment, new Upgrade().GetType(), new FileOperations());
                 // A new Thread is a foreground thread by default, so OnStart returns while the
                 // worker keeps running and keeps the process alive.

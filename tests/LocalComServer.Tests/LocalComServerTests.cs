@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -91,6 +92,18 @@ namespace LocalComServer.Tests
             Assert.Equal("https://app.example.com", (string)message["origin"]);
             Assert.Equal("norvavia", (string)message["lcs-application-name"]);
             pipe.Stop();
+        }
+
+        [Fact]
+        public void Service_WritesItsLogInItsEnvironmentsLogsFolder()
+        {
+            System.Environment.SetEnvironmentVariable("ProgramW6432", Path.Combine(Path.GetTempPath(), "LocalComServer.Tests", Guid.NewGuid().ToString("N")));
+
+            new MilarenLocalComWindowsService.LocalComService();
+            Solnoto.Logging.Log("Logged by the started service");
+
+            Assert.Contains(Directory.GetFiles(new LocalComServerEnvironmentPerMachine().GetFolderPath(Milaren.LocalComServer.Abstractions.LocalComServerFolder.Logs)),
+                log => File.ReadAllText(log).Contains("Logged by the started service"));
         }
 
         [Fact]

@@ -53,6 +53,7 @@ namespace UpgradeTests
             var msiName = "Setup" + Guid.NewGuid().ToString("N") + ".msi";
             var zip = Zip(msiName);
             var manifest = Manifest(new JObject { { "default", Track("9.0.0.0", 100, zip, msiName) } });
+            System.Environment.SetEnvironmentVariable("ProgramW6432", Folder);
             var started = false;
             var service = new GarmeNix();
             service.ServiceStarted += (s, e) => started = true;
@@ -66,6 +67,7 @@ namespace UpgradeTests
             Assert.Equal("success", (string)metric["data"]["unzip_artifact"]);
             Assert.Equal("Check signature failed.", (string)metric["data"]["details"]);
             Assert.Null(metric["data"]["install_upgrade"]);
+            Assert.Contains(Directory.GetFiles(environment.GetFolderPath(NorvaViaFolder.TemporaryUpgradePath)), log => File.ReadAllText(log).Contains("Sending Upgrade Service Start Time metric"));
         }
 
         [Fact]

@@ -13,7 +13,8 @@ namespace Solnoto
 {
     /// <summary>
     /// The log of every program of the suite: one rolling file per program in
-    /// %LOCALAPPDATA%\Milaren\{program}\Logs, debug messages only while debug logging is enabled.
+    /// %LOCALAPPDATA%\Milaren\{program}\Logs, or in the folder its environment names for it (Folder),
+    /// debug messages only while debug logging is enabled.
     /// </summary>
     public static class Logging
     {
@@ -32,6 +33,8 @@ namespace Solnoto
 
         private static readonly ILog Log4Net;
         private static readonly Hierarchy Repository;
+        private static readonly RollingFileAppender Appender;
+        private static bool opened;
 
         static Logging()
         {
@@ -44,7 +47,7 @@ namespace Solnoto
                 fileName.ActivateOptions();
                 var layout = new PatternLayout("%date [%thread] %-5level %message%newline");
                 layout.ActivateOptions();
-                var appender = new RollingFileAppender
+                Appender = new RollingFileAppender
                 {
                     File = fileName.Format().Replace('\\', System.IO.Path.DirectorySeparatorChar),
                     AppendToFile = true,
@@ -55,12 +58,25 @@ namespace Solnoto
                     Layout = layout,
                     LockingModel = new FileAppender.MinimalLock()
                 };
-                appender.ActivateOptions();
-                Repository.Root.AddAppender(appender);
                 Repository.Configured = true;
             }
             Log4Net = LogManager.GetLogger(typeof(Logging).Assembly, program);
             DebugLoggingEnabled = false;
+        }
+
+        /// <summary>
+        /// Moves this program's log file into the folder its environment names for the program's logs.
+        /// </summary>
+        public static string Folder
+        {
+            set
+            {
+                lock (Appender)
+                {
+                    Appender.File = System.IO.Path.Combine(value, System.IO.Path.GetFileName(Appender.File));
+                    if (opened) Appender.ActivateOptions();
+                }
+            }
         }
 
         public static bool DebugLoggingEnabled
@@ -75,6 +91,16 @@ namespace Solnoto
 
         public static void Log(string message, LogLevel level = LogLevel.Info)
         {
+            lock (Appender)
+            {
+                // The file is opened with the first message, in the folder the program has named by then.
+                if (!opened)
+                {
+                    Appender.ActivateOptions();
+                    Repository.Root.AddAppender(Appender);
+                    opened = true;
+                }
+            }
             switch (level)
             {
                 case LogLevel.Debug:

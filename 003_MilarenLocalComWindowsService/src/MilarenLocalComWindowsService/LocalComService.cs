@@ -26,6 +26,7 @@ using System.ServiceProcess;
 using System.Threading;
 using Milaren;
 using Milaren.Desktop.DeviceId;
+using Milaren.LocalComServer.Abstractions;
 using Milaren.LocalComServer.Environment.PerMachine;
 using Milaren.LocalComServiceIntegration;
 
@@ -84,6 +85,7 @@ namespace MilarenLocalComWindowsService
 
         public LocalComService()
         {
+            Logging.Folder = new LocalComServerEnvironmentPerMachine().GetFolderPath(LocalComServerFolder.Logs);
             httpClient = new System.Net.Http.HttpClient();
             registryUtilities = new RegistryUtilities(RegistryHive.LocalMachine);
             // Device id, assembly version and a metrics folder under the common application data
