@@ -43,6 +43,16 @@ namespace Solnoto
 
             this.container = new Container();
             RegisterDependencyInjection(this.container, this.HiddenWindow);
+            bool signatureIsValid = this.container.GetInstance<SignatureValidator>().ValidateSignatures();
+            if (!signatureIsValid)
+            {
+                this.container.GetInstance<IMessageService>().ShowMessage(Resources.SecurityBreachMessageText, Resources.SecurityBreachMessageTitle, MessageButton.Close,
+                    MessageIcon.Error, this.container.GetInstance<IDialogManager>());
+                Application.Exit();
+                Program.Out = true;
+                return;
+            }
+
             Logging.Folder = this.container.GetInstance<INorvaViaEnvironment>().GetFolderPath(NorvaViaFolder.Logs);
             Logging.Log("========== NorvaVia v" + Application.ProductVersion + " ==========", Logging.LogLevel.Info);
             Logging.Log("Command Line: " + Environment.CommandLine, Logging.LogLevel.Info);
@@ -53,6 +63,10 @@ namespace Solnoto
             }
             this.ConfigureDebugLogging();
             this.InitializeServices();
+            if (Program.Out)
+            {
+                return;
+            }
 
             // built-in services
             foreach (IService s in this.GetBuiltinServices())
@@ -87,15 +101,6 @@ namespace Solnoto
             catch (Exception ex)
             {
                 Logging.Log("Error while checking signature for test file: " + ex.Message);
-            }
-
-            bool signatureIsValid = this.container.GetInstance<SignatureValidator>().ValidateSignatures();
-            if (!signatureIsValid)
-            {
-                this.container.GetInstance<IMessageService>().ShowMessage(Resources.SecurityBreachMessageText, Resources.SecurityBreachMessageTitle, MessageButton.Close,
-                    MessageIcon.Error, this.container.GetInstance<IDialogManager>());
-                Application.Exit();
-                Program.Out = true;
             }
         }
 
@@ -195,6 +200,7 @@ namespace Solnoto
                 this.container.GetInstance<IMessageService>().ShowMessage(Resources.CantStartNorvaViaMessageText, Resources.CantStartNorvaViaMessageTitle, MessageButton.Close, MessageIcon.Error, this.container.GetInstance<IDialogManager>());
                 Application.Exit();
                 Program.Out = true;
+                return;
             }
 
             this.container.GetInstance<IMilarenFileManager>().Initialize();

@@ -411,7 +411,7 @@ namespace NorvaVia.Api.V2
                 // Logged at error level before throwing, so unmapped download failures are
                 // recorded even when the caller handles the exception.
                 Logging.LogException(aggregateException.InnerException, Logging.GetModuleAndMethodName(), Logging.LogLevel.ERROR, debugCheck: false);
-                throw aggregateException.InnerException.InnerException;
+                throw aggregateException.InnerException.InnerException ?? aggregateException.InnerException;
             }
 
             return DownloadResult.OK;
@@ -609,8 +609,9 @@ namespace NorvaVia.Api.V2
                 }
 
                 // An Unauthorized response becomes a MilarenException with status 401, so NewCopy's
-                // catch returns WrongAuthToken. After a caught conflict, success is null or an
-                // earlier unsuccessful response, so the loop runs again.
+                // catch returns WrongAuthToken; any other unsuccessful response becomes one with its
+                // own status, for NewCopy's catch to map. After a caught conflict, success is still
+                // null, so the loop runs again.
                 if ((success != null) && (success.StatusCode == System.Net.HttpStatusCode.Unauthorized))
                 {
                     throw new MilarenException(JsonConvert.SerializeObject(
@@ -620,6 +621,15 @@ namespace NorvaVia.Api.V2
                             Status = 401,
                             Type = "error"
                         }), System.Net.HttpStatusCode.Unauthorized);
+                }
+                else if ((success != null) && !success.Success)
+                {
+                    throw new MilarenException(JsonConvert.SerializeObject(
+                        new MilarenExceptionObject()
+                        {
+                            Status = (int)success.StatusCode,
+                            Type = "error"
+                        }), success.StatusCode);
                 }
             } while ((success == null) || (!success.Success));
 

@@ -32,32 +32,24 @@ namespace Files.Tests
     {
         private readonly CloudStandIn cloud;
 
+        private readonly string xdgLog;
+
         public OpenEditSaveTests(CloudStandIn cloud)
         {
             this.cloud = cloud;
+            xdgLog = Path.Combine(cloud.DataPath, "xdg-open.log");
+            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", xdgLog);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(cloud.Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
         [Fact]
         public void OpenEditSaveAndConflict()
         {
-            var xdgLog = Path.Combine(cloud.DataPath, "xdg-open.log");
-            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", xdgLog);
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(cloud.Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
             var upload = Path.Combine(cloud.DataPath, "plan.txt");
             File.WriteAllText(upload, "first plan");
             var id = JObject.Parse(cloud.Cloud("put", upload)).Value<string>("id");
             cloud.Cloud("code", "n3-code");
-
-            var container = new Container();
-            Context.RegisterDependencyInjection(container, new Window());
-            container.Options.AllowOverridingRegistrations = true;
-            container.Register<IConfigurationManagerWrapper>(() => cloud, Lifestyle.Singleton);
-            container.Register<IMessageService, RecordedMessages>(Lifestyle.Singleton);
-            container.Register<INetworkState, Online>(Lifestyle.Singleton);
-            container.Register<IApplicationContext>(() => new Documents(Path.Combine(cloud.DataPath, "Documents")), Lifestyle.Singleton);
-            container.GetInstance<IApplicationContext>().Initialize();
-            var manager = container.GetInstance<IMilarenFileManager>();
-            manager.Initialize();
+            var manager = Manager(Path.Combine(cloud.DataPath, "Documents"));
 
             // The download reports to the notification windows on this (the UI) thread, whose messages Until pumps.
             var launch = System.Threading.Tasks.Task.Run(() => manager.LaunchEditorForFile(JObject.FromObject(new { file_id = id, auth_code = "n3-code", timestamp = 1.0 })));
@@ -84,6 +76,47 @@ namespace Files.Tests
             {
                 Directory.Delete(Path.GetDirectoryName(opened), true);
             }
+        }
+
+        [Fact]
+        public void FileLeftDownloadingByAnEarlierRunOpensOnceItsResumeHasEnded()
+        {
+            var draft = Path.Combine(cloud.DataPath, "draft.txt");
+            File.WriteAllText(draft, "first draft");
+            var id = JObject.Parse(cloud.Cloud("put", draft)).Value<string>("id");
+            cloud.Cloud("code", "resume-code");
+            var documents = Path.Combine(cloud.DataPath, "Resumed");
+            Directory.CreateDirectory(Path.Combine(documents, "left", "temp"));
+            File.WriteAllText(Path.Combine(documents, "left", "draft.txt"), "first");
+            var metadata = new SyncedFileMetadata(Path.Combine(documents, "left"), new FileSystem(), new SystemTime());
+            metadata.WriteFileId(id);
+            metadata.WriteFileName("draft.txt");
+            metadata.WriteDownloadingFlag();
+
+            // The start resumes the download, which this run cannot make: the earlier run's token is gone.
+            var manager = Manager(documents);
+
+            Assert.True(Until(() =>
+            {
+                var launch = System.Threading.Tasks.Task.Run(() => manager.LaunchEditorForFile(JObject.FromObject(new { file_id = id, auth_code = "resume-code", timestamp = 1.0 })));
+                return Until(() => launch.IsCompleted) && !launch.IsFaulted;
+            }), "opened");
+            Assert.Equal("first draft", File.ReadAllText(File.ReadAllLines(xdgLog).Last()));
+        }
+
+        private IMilarenFileManager Manager(string documents)
+        {
+            var container = new Container();
+            Context.RegisterDependencyInjection(container, new Window());
+            container.Options.AllowOverridingRegistrations = true;
+            container.Register<IConfigurationManagerWrapper>(() => cloud, Lifestyle.Singleton);
+            container.Register<IMessageService, RecordedMessages>(Lifestyle.Singleton);
+            container.Register<INetworkState, Online>(Lifestyle.Singleton);
+            container.Register<IApplicationContext>(() => new Documents(documents), Lifestyle.Singleton);
+            container.GetInstance<IApplicationContext>().Initialize();
+            var manager = container.GetInstance<IMilarenFileManager>();
+            manager.Initialize();
+            return manager;
         }
 
         private JObject Meta(string id) => JObject.Parse(File.ReadAllText(Path.Combine(cloud.DataPath, "cloud", "files", id, "meta.json")));

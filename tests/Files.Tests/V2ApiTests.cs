@@ -51,6 +51,7 @@ namespace Files.Tests
             var local = Local("notes.txt", "v2");
 
             Assert.Equal(UploadNewVersionResult.BadDigest, api.UploadNewVersion(session, MilarenV2.GetInstance(), local, null, "0000", out _));
+            Assert.Throws<DirectoryNotFoundException>(() => api.Download(session, MilarenV2.GetInstance(), Path.Combine(folder, "gone"), "notes.txt", null, null));
 
             cloud.Cloud("trash", id);
             Assert.Equal(GetFileInformationResult.Trashed, session.GetFileInformation(out _));

@@ -81,6 +81,9 @@ namespace NorvaVia.Tests
             metadata.WriteSyncedSha1("ab12");
             metadata.WriteSharedLink("https://example.test/s/x");
             metadata.WriteDownloadingFlag();
+            Assert.Equal(TokenScope.Folder, metadata.ReadTokenScope());
+            metadata.WriteTokenScope(TokenScope.File);
+            Assert.Equal(TokenScope.File, metadata.ReadTokenScope());
 
             var again = new SyncedFileMetadata(folder, container.GetInstance<IFileSystem>(), container.GetInstance<ISystemTime>());
             Assert.Equal("1234", again.ReadFileId());

@@ -84,7 +84,7 @@ namespace PostureCheck
             return String.Empty;
         }
 
-        private string GetEnvironment()
+        internal string GetEnvironment()
         {
             if (registryUtilities.GetValue(Tuple.Create(
                     ExecutionContext.IsPerMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser,

@@ -133,7 +133,7 @@ namespace PostureCheck
                 var payload = new Dictionary<string, string> {
                     { "application_version", FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion },
                     { "os_version", Environment.OSVersion.Version.ToString() },
-                    { "environment", "Prod" },
+                    { "environment", metricSender.GetEnvironment() },
                     { "category", "plugins_crashes" },
                     { "event_type", MetricsConfig.EventTypes.EventSentFromClient.ToString() },
                     { "application_source", GetInstallationId() },
@@ -156,7 +156,7 @@ namespace PostureCheck
         {
             var registryUtilities = new RegistryUtilities();
             if (registryUtilities.GetValue(Tuple.Create(
-                RegistryHive.CurrentUser,
+                ExecutionContext.IsPerMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser,
                 RegistryView.Registry32,
                 "Software\\Milaren\\Milaren Tools",
                 "InstallationId"

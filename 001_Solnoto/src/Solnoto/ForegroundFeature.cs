@@ -14,7 +14,7 @@ namespace Solnoto
             int threadIdFore = NativeMethods.GetWindowThreadProcessId(hFore, IntPtr.Zero);
             int threadIdNew = NativeMethods.GetWindowThreadProcessId(newForegroundWindowHandle, IntPtr.Zero);
 
-            // Skip if the threads are the same
+            // Skip the attach if the threads are the same
             if (threadIdFore != threadIdNew)
             {
                 // Try to attach
@@ -26,6 +26,10 @@ namespace Solnoto
                     // Detach
                     NativeMethods.AttachThreadInput(threadIdFore, threadIdNew, false);
                 }
+            }
+            else
+            {
+                NativeMethods.SetForegroundWindow(newForegroundWindowHandle);
             }
         }
     }

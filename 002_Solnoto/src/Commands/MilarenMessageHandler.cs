@@ -44,7 +44,7 @@ namespace Solnoto.Commands
             }
             catch (Exception ex)
             {
-                Logging.Error(ex.Message);
+                Logging.LogException(ex);
                 RecordExceptionMetric(ex, component);
             }
 

@@ -28,6 +28,7 @@ namespace Solnoto.ContextMenu
         private readonly IIOManagerFactory fileManagerFactory;
         private readonly IDialogManager dialogManager;
         private bool isQuitDialogOpen;
+        private bool isWaitingForUploadsToQuit;
         
         public List<IService> RegisteredServices { get; private set; } = new List<IService>();
 
@@ -203,10 +204,20 @@ namespace Solnoto.ContextMenu
                 {
                     // User chose to wait for uploads to complete
                     Logging.Log(string.Format("Waiting for {0} uploads in progress to quit NorvaVia", amountOfUploadsInProgress), Logging.LogLevel.ERROR);
-                    milarenFileManager.AllPendingChangesHandled += (s, e) =>
-                        {
-                            QuitNorvaVia();
-                        };
+                    if (!isWaitingForUploadsToQuit)
+                    {
+                        isWaitingForUploadsToQuit = true;
+                        milarenFileManager.AllPendingChangesHandled += (s, e) =>
+                            {
+                                QuitNorvaVia();
+                            };
+                    }
+
+                    // The uploads may have ended while the dialog was open.
+                    if (milarenFileManager.GetPendingUploadsQty() == 0)
+                    {
+                        QuitNorvaVia();
+                    }
                 }
                 else
                 {

@@ -131,6 +131,7 @@ namespace Solnoto.ContextMenu
                 try
                 {
                     File.Delete(tempEvtxFile);
+                    File.Delete(systemInfoFile);
                 }
                 catch (Exception e)
                 {

@@ -130,6 +130,18 @@ namespace Solnoto.Files
                                         {
                                             FileDownloadHandled(this, new FileDownloadEventArgs(syncedFile));
                                         }
+                                    }).ContinueWith(resume =>
+                                    {
+                                        lock (padlock)
+                                        {
+                                            if (resume.IsFaulted)
+                                            {
+                                                Logging.Error($"[MilarenFileManager] Error resuming the download of file {syncedFile.FileId}");
+                                                Logging.LogException(resume.Exception);
+                                                RemoveFileFromCollection(syncedFile);
+                                            }
+                                            currentRequests.Remove(syncedFile.FileId);
+                                        }
                                     });
                             }
                         }
@@ -288,7 +300,10 @@ namespace Solnoto.Files
                 }
                 catch (AggregateException ag)
                 {
-                    RemoveFileFromCollection(file);
+                    lock (padlock)
+                    {
+                        RemoveFileFromCollection(file);
+                    }
                     Logging.LogException(ag.InnerException, $"[{Tag}]");
                     metric.Result = Metric.Results.Failure;
                     metric.ResultDetails = ag.InnerException != null ? ag.InnerException.ToString() : string.Empty;
@@ -483,9 +498,14 @@ namespace Solnoto.Files
         private void CheckForOldCacheFiles()
         {
             Logging.Debug($"[{Tag}] Checking for old cache files for {files.Count} files.");
+            lock (padlock)
             for (int i = 0; i < files.Count; i++)
             {
                 ISyncedFile file = files[i];
+                if (currentRequests.Contains(file.FileId))
+                {
+                    continue;
+                }
 
                 if (!fileSystem.File.Exists(file.FilePath))
                 {

@@ -450,7 +450,7 @@ namespace Solnoto.Files
                                 String.Format(Resources.CouldNotBeOpenedNotificationText, milarenFile.Name));
 
                         notificationService.CreateNotification(fileLockedNotificationContent, milarenFile.Id);
-                        ShowWarningMessage(Resources.DownloadFileLockedMessageTitle, String.Format(Resources.DownloadFileLockedMessageText, milarenFile.Name));
+                        this.messageService.ShowMessage(String.Format(Resources.DownloadFileLockedMessageText, milarenFile.Name), Resources.DownloadFileLockedMessageTitle, MessageButton.OK, MessageIcon.Warning, this.dialogManager);
                         this.metadata.WriteDeletedFlag();
                     }
                     else
@@ -551,16 +551,20 @@ namespace Solnoto.Files
         {
             lock (this.lockTask)
             {
-                if (this.pendingUploadsTask == null || this.pendingUploadsTask.Status != TaskStatus.Running)
+                if (this.pendingUploadsTask == null || this.pendingUploadsTask.IsCompleted)
                 {
                     this.pendingUploadsTask = Task.Factory.StartNew(() =>
                     {
                         while (true)
                         {
                             string pendingUploadPath;
-                            if (!this.pendingUploads.TryDequeue(out pendingUploadPath))
+                            lock (this.lockTask)
                             {
-                                break;
+                                if (!this.pendingUploads.TryDequeue(out pendingUploadPath))
+                                {
+                                    this.pendingUploadsTask = null;
+                                    break;
+                                }
                             }
 
                             Logging.Info("[{0}] Processing new pending upload", this.FileId);
@@ -743,7 +747,7 @@ namespace Solnoto.Files
                         Logging.Info(message);
                         this.SaveFileToDesktop(uploadFilePath);
                         ShowWarningMessage(Resources.FileTokenScopeVersionConflictMessageTitle,
-                            String.Format(Resources.FileTokenScopeVersionConflictMessageText, this.FileName));
+                            Resources.FileTokenScopeVersionConflictMessageText);
                         uploadMetric.ResultDetails = message;
                     }
                     else
@@ -820,9 +824,12 @@ namespace Solnoto.Files
             }
             finally
             {
-                if (this.PendingUploadsQty > 0)
+                lock (this.lockTask)
                 {
-                    this.PendingUploadsQty--;
+                    if (this.PendingUploadsQty > 0)
+                    {
+                        this.PendingUploadsQty--;
+                    }
                 }
 
                 if (uploadMetric != null)
@@ -840,7 +847,10 @@ namespace Solnoto.Files
         [ExcludeFromCodeCoverage]
         private void AddPendingUpload(string uploadPath)
         {
-            this.PendingUploadsQty++;
+            lock (this.lockTask)
+            {
+                this.PendingUploadsQty++;
+            }
             this.pendingUploads.Enqueue(uploadPath);
         }
 
@@ -1172,7 +1182,7 @@ namespace Solnoto.Files
                     break;
                 case UploadNewVersionResult.BadDigest:
                     errorTitleToDisplay = Resources.UploadBadDigestMessageTitle;
-                    errorMessageToDisplay = String.Format(Resources.UploadBadDigestMessageText, this.FileName);
+                    errorMessageToDisplay = Resources.UploadBadDigestMessageText;
                     shouldStopWatching = true;
                     break;
                 case UploadNewVersionResult.Forbidden:
@@ -1206,19 +1216,19 @@ namespace Solnoto.Files
                     switch (uploadResult)
                     {
                         case UploadNewVersionResult.Forbidden:
-                            warningMessageFileToken = String.Format(Resources.FileTokenScopeUploadConflictUploadForbiddenMessageText, this.FileName);
+                            warningMessageFileToken = Resources.FileTokenScopeUploadConflictUploadForbiddenMessageText;
                             warningTitleFileToken = Resources.FileTokenScopeUploadConflictUploadForbiddenMessageTitle;
                             break;
                         case UploadNewVersionResult.FileLocked:
-                            warningMessageFileToken = String.Format(Resources.FileTokenScopeUploadConflictFileLockedMessageText, this.FileName);
+                            warningMessageFileToken = Resources.FileTokenScopeUploadConflictFileLockedMessageText;
                             warningTitleFileToken = Resources.FileTokenScopeUploadConflictFileLockedMessageTitle;
                             break;
                         case UploadNewVersionResult.FileNameInUse:
-                            warningMessageFileToken = String.Format(Resources.FileTokenScopeUploadConflictFileNameInUseMessageText, this.FileName);
+                            warningMessageFileToken = Resources.FileTokenScopeUploadConflictFileNameInUseMessageText;
                             warningTitleFileToken = Resources.FileTokenScopeUploadConflictFileNameInUseMessageTitle;
                             break;
                         case UploadNewVersionResult.Trashed:
-                            warningMessageFileToken = String.Format(Resources.FileTokenScopeUploadConflictTrashedMessageText, this.FileName);
+                            warningMessageFileToken = Resources.FileTokenScopeUploadConflictTrashedMessageText;
                             warningTitleFileToken = Resources.FileTokenScopeUploadConflictTrashedMessageTitle;
                             break;
                     }
@@ -1284,7 +1294,7 @@ namespace Solnoto.Files
             {
                 Logging.LogException(ex, string.Empty, Logging.LogLevel.Error);
                 this.CloseActiveNotification();
-                return false;
+                throw;
             }
         }
 
@@ -1370,7 +1380,7 @@ namespace Solnoto.Files
                     break;
                 case NewCopyResult.BadDigest:
                     errorTitleToDisplay = Resources.NewCopyBadDigestMessageTitle;
-                    errorMessageToDisplay = String.Format(Resources.NewCopyBadDigestMessageText, this.FileName);
+                    errorMessageToDisplay = Resources.NewCopyBadDigestMessageText;
                     break;
             }
 
@@ -1398,7 +1408,7 @@ namespace Solnoto.Files
         private void SaveFileToDesktop(string filePath)
         {
             ShowNotificationErrorAndClose(Resources.UnableToSaveNotificationTitle,
-                    string.Format(Resources.CouldNotBeSavedToMilarenNotificationText, this.FileName));
+                    Resources.CouldNotBeSavedToMilarenNotificationText);
 
             var notCopiedFilePath = this.fileSystem.FileInfo.FromFileName(filePath).CopyToDesktopWithDuplicateCheck(this.fileSystem);
 
@@ -1487,7 +1497,6 @@ namespace Solnoto.Files
 
             if (openWithAllowedDomainsOption != 0)
             {
-                eventTypes = OpenWithMetric.OpenWithEvent.ConsentGranted;
                 eventTypes |= string.IsNullOrWhiteSpace(openWithMetric.AllowedDomains) ?
                     OpenWithMetric.OpenWithEvent.NotAllowedDomainsCookie :
                     OpenWithMetric.OpenWithEvent.AllowedDomainsCookie;
@@ -1498,6 +1507,7 @@ namespace Solnoto.Files
             }
             else
             {
+                eventTypes = OpenWithMetric.OpenWithEvent.ConsentGranted;
                 eventTypes |= string.IsNullOrWhiteSpace(openWithMetric.AllowedDomains) ?
                     OpenWithMetric.OpenWithEvent.NotAllowedDomainsCookie :
                     OpenWithMetric.OpenWithEvent.AllowedDomainsCookie;
@@ -1535,6 +1545,10 @@ namespace Solnoto.Files
                 }
                 catch (UnauthorizedException)
                 {
+                    if (attempt > TOKEN_REFRESH_ATTEMPT_LIMIT)
+                    {
+                        throw;
+                    }
                     Logging.Warning($"[Upload {this.FileId}] preemptive test - token is expired, trying to refresh token");
                     this.fileSession.RefreshToken();
                     continue;

@@ -127,6 +127,7 @@ namespace Solnoto.Files
         {
             string filePath = fileSystem.Path.Combine(metadataRootPath, KeyTokenScope);
             fileSystem.File.WriteAllText(filePath, ((int)tokenScope).ToString());
+            this.tokenScope = tokenScope;
         }
 
         public TokenScope ReadTokenScope()

@@ -70,7 +70,7 @@ namespace Solnoto.Util
 
         private Dictionary<string, string> GetDotNetVesionMetricData(string version)
         {
-            var eventTime = (int)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
+            var eventTime = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
             return
                 new Dictionary<string, string>
                 {
