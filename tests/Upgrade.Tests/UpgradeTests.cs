@@ -114,6 +114,20 @@ namespace UpgradeTests
             Assert.Equal(chosen == null ? UpgradeService.UpgradeResult.None : UpgradeService.UpgradeResult.Success, result);
         }
 
+        [Fact]
+        public void WithoutTheRegistryVersionTheServicesOwnVersionIsCompared()
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(@"Software\Milaren\NorvaVia", true))
+            {
+                key.DeleteValue("Version", false);
+            }
+
+            Manifest(new JObject { { "default", Track("999.0.0.0", 100, "file:///x", "x") } });
+            var probe = new Probe(environment);
+
+            Assert.Equal(UpgradeService.UpgradeResult.Success, probe.VerifyUpgradeAndStartDownload(probe.GetLatestUpgrade()));
+        }
+
         [Theory]
         [InlineData("50", 49, false)]
         [InlineData("50", 50, true)]
@@ -192,6 +206,22 @@ namespace UpgradeTests
             {
                 Assert.Equal((i - 1).ToString(), File.ReadAllText(Path.Combine(logs, $"MilarenToolsInstallerLog.{i}.log")));
             }
+        }
+
+        [Fact]
+        public void UpgradeStateIsSavedAndLoadedOnTheFirstRun()
+        {
+            var dataHome = System.Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "LocalAppData"));
+            var state = new UpgradeState();
+            state.Load();
+            state.Version = "2.0.0.0";
+            state.Save();
+            var loaded = new UpgradeState();
+            loaded.Load();
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+
+            Assert.Equal("2.0.0.0", loaded.Version);
         }
 
         private static JObject Track(string version, int? rollout, string downloadUrl, string installExecutable)

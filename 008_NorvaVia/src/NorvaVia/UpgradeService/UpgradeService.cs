@@ -226,6 +226,7 @@ namespace NorvaVia.UpgradeService
                     Logging.Error("Performed too many retries");
                     upgradeResult = UpgradeResult.RetryFailed;
                     scheduleType = ScheduleTimerType.Delay;
+                    this.retryAttempts = 0;
                 }
             }
 
@@ -561,8 +562,10 @@ namespace NorvaVia.UpgradeService
             try
             {
                 string regVersion;
-                this.environment.GetRegistryValue(NorvaViaRegistryValueName.Version, out regVersion);
-                return regVersion;
+                if (this.environment.GetRegistryValue(NorvaViaRegistryValueName.Version, out regVersion))
+                {
+                    return regVersion;
+                }
             }
             catch (Exception ex)
             {

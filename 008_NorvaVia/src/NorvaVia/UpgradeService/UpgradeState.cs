@@ -112,6 +112,7 @@ namespace NorvaVia.UpgradeService
                 try
                 {
                     Logging.Info(fullFileName + " file doesn't exist, trying to create it");
+                    Directory.CreateDirectory(Path.GetDirectoryName(fullFileName));
                     // Writing "{}" makes a first Load deserialize to an object with the default
                     // values, not fail on missing content.
                     using (StreamWriter stream = File.CreateText(fullFileName))
@@ -172,6 +173,7 @@ namespace NorvaVia.UpgradeService
                 {
                     // Created empty first so a failure to create it can be logged and remembered
                     // before any serialization.
+                    Directory.CreateDirectory(Path.GetDirectoryName(fullFileName));
                     File.Create(fullFileName).Dispose();
                 }
                 catch (Exception e)
