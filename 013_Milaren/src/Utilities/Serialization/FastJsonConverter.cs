@@ -28,7 +28,7 @@ namespace Milaren.Utilities.Serialization
                         }
                         else
                         {
-                            jsonObject.Add(key, reader.Value.ToString());
+                            jsonObject[key] = reader.Value.ToString();
                         }
                     }
                     else if (reader.TokenType == JsonToken.StartArray || reader.TokenType == JsonToken.EndArray)
@@ -38,7 +38,7 @@ namespace Milaren.Utilities.Serialization
                         if (reader.TokenType == JsonToken.EndArray)
                         {
                             string nestedArray = nestedArrayString.Length > 0 ? nestedArrayString.Substring(0, nestedArrayString.Length - 1) : string.Empty;
-                            jsonObject.Add(key, nestedArray);
+                            jsonObject[key] = nestedArray;
                             nestedArrayString = string.Empty;
                         }
                     }

@@ -57,6 +57,7 @@ namespace Milaren.Utilities.Util
                 try
                 {
                     Logging.Info(fileName + " file doesn't exist, trying to create it");
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     using (var sw = File.CreateText(fileName))
                     {
                         sw.WriteLine("{}");
@@ -107,6 +108,7 @@ namespace Milaren.Utilities.Util
             {
                 try
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     File.Create(fileName).Dispose();
                 }
                 catch (Exception ex)
