@@ -77,6 +77,7 @@ namespace Milaren.FileSharing
             this.upload = info;
             this.userState = userState;
             this.asyncOperation = AsyncOperationManager.CreateOperation(null);
+            var operation = this.asyncOperation;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 UploadCompletedEventArgs completedArgs = null;
@@ -105,7 +106,7 @@ namespace Milaren.FileSharing
                 this.CancellationPending = false;
                 this.IsBusy = false;
 
-                this.asyncOperation.PostOperationCompleted(this.uploadOperationCompleted, completedArgs);
+                operation.PostOperationCompleted(this.uploadOperationCompleted, completedArgs);
             });
         }
 
