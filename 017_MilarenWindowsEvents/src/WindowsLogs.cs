@@ -109,6 +109,7 @@ namespace Milaren.WindowsEvents
                     {
                         if (take > 0 && result.Count >= take)
                         {
+                            eventRecord.Dispose();
                             break;
                         }
                     }
@@ -119,10 +120,15 @@ namespace Milaren.WindowsEvents
                     result.Add(eventRecord);
                     count++;
                 }
+                else
+                {
+                    eventRecord.Dispose();
+                }
 
                 eventRecord = logReader.ReadEvent();
             }
 
+            logReader.Dispose();
             return result;
         }
 
@@ -218,7 +224,7 @@ namespace Milaren.WindowsEvents
             { EventLogStore.Security,        "Security" },
             { EventLogStore.Setup,           "Setup" },
             { EventLogStore.System,          "System" },
-            { EventLogStore.ForwardedEvents, "Forwarded Events" }
+            { EventLogStore.ForwardedEvents, "ForwardedEvents" }
         };
 
         private static readonly Dictionary<EventLogLevel, string> EventLogLevelDescriptions = new Dictionary<EventLogLevel, string>
@@ -242,7 +248,7 @@ namespace Milaren.WindowsEvents
 
                 for (var i = 0; i < eventRecord.Properties.Count; i++)
                 {
-                    eventRecordString.Append(eventRecord.Properties[i].Value.ToString());
+                    eventRecordString.Append(eventRecord.Properties[i].Value?.ToString());
                     if (i != eventRecord.Properties.Count - 1)
                     {
                         eventRecordString.Append(" ");
