@@ -59,6 +59,7 @@ namespace Milaren.Ipc.Pipes
 				// session can be looked up.
 				if (!NativeMethods.GetNamedPipeServerProcessId(pipeClient.SafePipeHandle.DangerousGetHandle(), out serverId))
 				{
+					pipeClient.Close();
 					throw new InvalidOperationException($"GetNamedPipeServerProcessId failed");
 				}
 
@@ -67,6 +68,7 @@ namespace Milaren.Ipc.Pipes
 
 				if (processSessionId != serverSessionId)
 				{
+					pipeClient.Close();
 					throw new InvalidOperationException($"Server session invalid: expected {serverSessionId.Value}, got {processSessionId}");
 				}
 			}

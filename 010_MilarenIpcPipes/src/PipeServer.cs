@@ -111,6 +111,9 @@ namespace Milaren.Ipc.Pipes
 				// the end of each pass, so every pass gets a fresh instance.
 				using (var server = pipeServer = CreatePipeServer())
 				{
+					// Stop may have closed the previous stream just before this one was created.
+					if (!waitForConnection)
+						break;
 					// A false result means a broken pipe during the wait: reading is skipped, the
 					// stream is disposed, and the loop tries again while waitForConnection holds.
 					if (WaitForConnection())

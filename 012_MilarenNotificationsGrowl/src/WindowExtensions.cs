@@ -30,6 +30,7 @@ namespace Milaren.Notifications.Growl
             dummy.WindowStyle = WindowStyle.ToolWindow;
             dummy.Show();
             window.Owner = dummy;
+            window.Closed += (sender, e) => dummy.Close();
             dummy.Hide();
         }
     }

@@ -31,7 +31,7 @@ namespace Milaren.LocalComCore
             try
             {
                 Logging.Log($"Application \"{name}\" not started, trying to start");
-                Process.Start(uri);
+                Process.Start(uri)?.Dispose();
                 Logging.Log($"Application \"{name}\" started");
                 return true;
             }

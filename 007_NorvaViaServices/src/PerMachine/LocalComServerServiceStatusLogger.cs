@@ -23,7 +23,14 @@ namespace NorvaVia.Services.PerMachine
             bool isRunning;
             using (var controller = new ServiceController("Milaren Local Com Service"))
             {
-                isRunning = controller.Status == ServiceControllerStatus.Running;
+                try
+                {
+                    isRunning = controller.Status == ServiceControllerStatus.Running;
+                }
+                catch (System.InvalidOperationException)
+                {
+                    isRunning = false; // the service is not installed
+                }
             }
 
             if (!isRunning)

@@ -21,6 +21,7 @@ namespace Milaren.Utilities
 
             pseudoOwner.Show();
             window.Owner = pseudoOwner;
+            window.Closed += (sender, e) => pseudoOwner.Close();
             pseudoOwner.Hide();
         }
     }

@@ -88,8 +88,7 @@ namespace Milaren.Desktop.DeviceId
         public override int GetHashCode()
         {
             var hashCode = -1641113734;
-            hashCode = hashCode * -1521134295 + Version.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ComputerSystemProductUUID);
+            hashCode = hashCode * -1521134295 + StringComparer.OrdinalIgnoreCase.GetHashCode(ComputerSystemProductUUID ?? string.Empty);
             return hashCode;
         }
     }
