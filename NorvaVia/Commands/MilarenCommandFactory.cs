@@ -50,13 +50,13 @@ namespace Solnoto.Commands
         }
         private IMilarenCommand GetForMilarenSmartCard(JObject request)
         {
-            var s = request["request_type"] ?? request["command"];
-            if (s == null)
+            var requestType = request["request_type"] ?? request["command"];
+            if (requestType == null)
             {
                 throw new UnknownCommandException(string.Empty);
             }
 
-            switch (s.ToString())
+            switch (requestType.ToString())
             {
                 case "supportedAlgorithms":
                     return objectFactory.GetInstance<SupportedAlgorithmsCommand>();
@@ -66,7 +66,7 @@ namespace Solnoto.Commands
                     return objectFactory.GetInstance<SignHashCommand>();
             }
 
-            throw new UnknownCommandException(s.ToString());
+            throw new UnknownCommandException(requestType.ToString());
         }
     }
 }

@@ -194,13 +194,13 @@ namespace Solnoto.ContextMenu
             isQuitDialogOpen = true;
             try
             {
-                int messageMilarenResult = messageService.ShowQueryDialog(
+                int selectedIndex = messageService.ShowQueryDialog(
                     Resources.QuitDialogTextLabel,
                     this.dialogManager,
                     Resources.QuitDialogWaitForUploadsToCompleteButtonText,
                     Resources.QuitDialogCancelUploadsButtonText);
 
-                if (messageMilarenResult == 0)
+                if (selectedIndex == 0)
                 {
                     // User chose to wait for uploads to complete
                     Logging.Log(string.Format("Waiting for {0} uploads in progress to quit NorvaVia", amountOfUploadsInProgress), Logging.LogLevel.ERROR);

@@ -294,7 +294,7 @@ namespace Solnoto.Files
 
         public bool HasLocalChanges()
         {
-            var isHtmlArchived = this.fileExtension.IsFileArchived(this.fileSystem, this.FilePath);
+            var isArchived = this.fileExtension.IsFileArchived(this.fileSystem, this.FilePath);
 
             var fileInfo = this.fileSystem.FileInfo.FromFileName(this.FilePath);
 
@@ -310,7 +310,7 @@ namespace Solnoto.Files
 
             var pendingUpload = metadata.ReadPendingUploadFlag();
 
-            return (!fileSha1.Equals(currentSyncedSha1) && isHtmlArchived)  // file was changed and it is an archive
+            return (!fileSha1.Equals(currentSyncedSha1) && isArchived)  // file was changed and it is an archive
                 || (!fileSha1.Equals(currentSyncedSha1) && pendingUpload);  // file was changed but it has pending upload
         }
 
