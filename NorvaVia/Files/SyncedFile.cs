@@ -489,10 +489,10 @@ namespace Solnoto.Files
             {
                 Logging.Info("[{0}] The file was renamed online", FileId);
                 Logging.Debug("[{0}] Old name: {1}, new name: {2}", FileId, currentName, milarenFile.Name);
-                var updateLocalFileOpition = string.Format(Resources.OpenFileWithNewNameAndStopMonitoringOld, milarenFile.Name, this.FileName);
+                var updateLocalFileOption = string.Format(Resources.OpenFileWithNewNameAndStopMonitoringOld, milarenFile.Name, this.FileName);
                 var useOldFileNameOption = string.Format(Resources.CancelOpenWithAndContinueMonitoringOld, FileName);
 
-                if (this.messageService.ShowQueryDialog(Resources.FileWasRenamedOnMilarenSinceLastEdition, this.dialogManager, updateLocalFileOpition, useOldFileNameOption) != 0)
+                if (this.messageService.ShowQueryDialog(Resources.FileWasRenamedOnMilarenSinceLastEdition, this.dialogManager, updateLocalFileOption, useOldFileNameOption) != 0)
                 {
                     Logging.Info("[{0}] User selected use old filename, no other action need for file.", FileId);
                 }

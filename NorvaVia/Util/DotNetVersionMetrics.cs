@@ -24,7 +24,7 @@ namespace Solnoto.Util
             if (detail > 0)
             {
                 Logging.Log(string.Format(".NET Version: {0} - {1}", DotNetVersionAsString(detail), Environment.Version), Logging.LogLevel.Info);
-                var data = GetDotNetVesionMetricData(detail == 0 ? "unknown" : $"{detail}");
+                var data = GetDotNetVersionMetricData(detail == 0 ? "unknown" : $"{detail}");
                 MetricsSender.SendMetricToJsonGen204Async(MetricName, data, null);
             }
         }
@@ -68,7 +68,7 @@ namespace Solnoto.Util
             }
         }
 
-        private Dictionary<string, string> GetDotNetVesionMetricData(string version)
+        private Dictionary<string, string> GetDotNetVersionMetricData(string version)
         {
             var eventTime = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
             return
