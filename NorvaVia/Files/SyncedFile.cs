@@ -294,7 +294,7 @@ namespace Solnoto.Files
 
         public bool HasLocalChanges()
         {
-            var isHtmlArchived = this.fileExtension.IsFileArchived(this.fileSystem, this.FilePath);
+            var isArchived = this.fileExtension.IsFileArchived(this.fileSystem, this.FilePath);
 
             var fileInfo = this.fileSystem.FileInfo.FromFileName(this.FilePath);
 
@@ -310,7 +310,7 @@ namespace Solnoto.Files
 
             var pendingUpload = metadata.ReadPendingUploadFlag();
 
-            return (!fileSha1.Equals(currentSyncedSha1) && isHtmlArchived)  // file was changed and it is an archive
+            return (!fileSha1.Equals(currentSyncedSha1) && isArchived)  // file was changed and it is an archive
                 || (!fileSha1.Equals(currentSyncedSha1) && pendingUpload);  // file was changed but it has pending upload
         }
 
@@ -489,10 +489,10 @@ namespace Solnoto.Files
             {
                 Logging.Info("[{0}] The file was renamed online", FileId);
                 Logging.Debug("[{0}] Old name: {1}, new name: {2}", FileId, currentName, milarenFile.Name);
-                var updateLocalFileOpition = string.Format(Resources.OpenFileWithNewNameAndStopMonitoringOld, milarenFile.Name, this.FileName);
+                var updateLocalFileOption = string.Format(Resources.OpenFileWithNewNameAndStopMonitoringOld, milarenFile.Name, this.FileName);
                 var useOldFileNameOption = string.Format(Resources.CancelOpenWithAndContinueMonitoringOld, FileName);
 
-                if (this.messageService.ShowQueryDialog(Resources.FileWasRenamedOnMilarenSinceLastEdition, this.dialogManager, updateLocalFileOpition, useOldFileNameOption) != 0)
+                if (this.messageService.ShowQueryDialog(Resources.FileWasRenamedOnMilarenSinceLastEdition, this.dialogManager, updateLocalFileOption, useOldFileNameOption) != 0)
                 {
                     Logging.Info("[{0}] User selected use old filename, no other action need for file.", FileId);
                 }
