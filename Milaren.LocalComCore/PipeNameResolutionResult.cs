@@ -1,0 +1,6 @@
+namespace Milaren.LocalComCore {
+  public struct PipeNameResolutionResult {
+    public string PipeName;
+    public int? ExpectedSessionId;
+  }
+}
