@@ -9,19 +9,19 @@ namespace Milaren.LocalComCore
     {
         public static void SendJson(this IHttpResponse response, object value)
         {
-             var serializer = new DefaultContractResolver
+             var contractResolver = new DefaultContractResolver
             {
                 NamingStrategy = new SnakeCaseNamingStrategy()
             };
 
             var jsonSerializerSetting = new JsonSerializerSettings
             {
-                ContractResolver = serializer,
+                ContractResolver = contractResolver,
                 Formatting = Formatting.None
             };
 
-            var valueToSerialize = JsonConvert.SerializeObject(value, jsonSerializerSetting);
-            var bytes = Encoding.UTF8.GetBytes(valueToSerialize);
+            var json = JsonConvert.SerializeObject(value, jsonSerializerSetting);
+            var bytes = Encoding.UTF8.GetBytes(json);
 
             AddNoCacheControlHeaders(response);
             response.Body.Write(bytes, 0, bytes.Length);
