@@ -2,13 +2,13 @@ namespace Milaren.LocalComServer.Abstractions
 {
     using Microsoft.Win32;
     using System.Collections.Generic;
-    using BenignUtilities = Milaren.Utilities.Util;
+    using Milaren.Utilities.Util;
 
     public interface ILocalComServerEnvironment
     {
         RegistryHive RegistryHive { get; }
 
-        BenignUtilities.RegistryUtilities RegistryUtilities { get; }
+        RegistryUtilities RegistryUtilities { get; }
 
         string GetFolderPath(LocalComServerFolder folder);
 

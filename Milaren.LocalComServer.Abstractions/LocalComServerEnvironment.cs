@@ -4,7 +4,7 @@ namespace Milaren.LocalComServer.Abstractions
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using BenignUtilities = Milaren.Utilities.Util;
+    using Milaren.Utilities.Util;
 
     public abstract class LocalComServerEnvironment : ILocalComServerEnvironment
     {
@@ -13,14 +13,14 @@ namespace Milaren.LocalComServer.Abstractions
         protected LocalComServerEnvironment(RegistryHive hive)
         {
             RegistryHive = hive;
-            RegistryUtilities = new BenignUtilities.RegistryUtilities(hive);
+            RegistryUtilities = new RegistryUtilities(hive);
         }
 
         /// <inheritdoc/>
         public RegistryHive RegistryHive { get; }
 
         /// <inheritdoc/>
-        public BenignUtilities.RegistryUtilities RegistryUtilities { get; }
+        public RegistryUtilities RegistryUtilities { get; }
 
         /// <inheritdoc/>
         public virtual string GetFolderPath(LocalComServerFolder folder)
