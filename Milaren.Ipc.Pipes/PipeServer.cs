@@ -88,7 +88,7 @@ namespace Milaren.Ipc.Pipes
 
 		NamedPipeServerStream CreatePipeServer()
 		{
-			var serverPipe = new NamedPipeServerStream
+			return new NamedPipeServerStream
 			(
 				PipeName,                                           // pipeName
 				PipeDirection.InOut,                                // direction
@@ -99,8 +99,6 @@ namespace Milaren.Ipc.Pipes
 				0,                                                  // outBufferSize
 				Environment.OSVersion.Platform == PlatformID.Win32NT ? PipeSecurity : null // security settings (Mono off Windows has no pipe ACLs)
 			);
-
-			return serverPipe;
 		}
 
 		void StartCore()
