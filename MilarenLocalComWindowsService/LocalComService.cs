@@ -94,7 +94,7 @@ namespace MilarenLocalComWindowsService
                 DeviceIdHelper.GetDeviceId(true),
                 Assembly.GetExecutingAssembly().GetName().Version.ToString(),
                 "GarmeNix",
-                @Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Milaren", "Milaren Tools", "Metrics"),
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Milaren", "Milaren Tools", "Metrics"),
                 "Prod",
                 MetricsConfig.GetMetricsEndpoint(),
                 WellKnownSidType.BuiltinUsersSid);
