@@ -32,13 +32,13 @@ namespace NorvaVia.Api.V2
             // architecture. A per-machine install puts Msi after the product version and a
             // per-user one puts Exe. If the architecture variable is unset, the last field is
             // empty.
-            UserAgent = string.Format("NorvaVia/{0}/{3};Windows/{1};{2}", Application.ProductVersion, Environment.OSVersion.Version.ToString(), Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE"), (isPerMachine) ? "Msi" : "Exe");
+            UserAgent = string.Format("NorvaVia/{0}/{3};Windows/{1};{2}", Application.ProductVersion, Environment.OSVersion.Version.ToString(), Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE"), (isPerMachine) ? Constants.PerMachineInstallation : Constants.PerUserInstallation);
         }
 
         public static NorvaViaClientInfo Create(INorvaViaEnvironment environment, IConfigurationManagerWrapper configurationManagerWrapper)
         {
-            string clientId = "YOUR_CLIENT_ID";
-            string clientSecret = "YOUR_CLIENT_SECRET";
+            string clientId = Constants.ClientId;
+            string clientSecret = Constants.ClientSecret;
             Hashtable apiV2Config = configurationManagerWrapper.GetSection("api/v2");
 
             // A key missing from the section reads as null, so the built-in value is kept whether

@@ -22,13 +22,13 @@ namespace NorvaVia.Api.V2
             : base(clientId, clientSecret, authenticationNetworkDomain, contentNetworkDomain, uploadNetworkDomain)
         {
             Proxy = new AutoProxy();
-            UserAgent = string.Format("NorvaVia/{0}/{3};Windows/{1};{2}", Application.ProductVersion, Environment.OSVersion.Version.ToString(), Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE"), (isPerMachine) ? "Msi" : "Exe");
+            UserAgent = string.Format("NorvaVia/{0}/{3};Windows/{1};{2}", Application.ProductVersion, Environment.OSVersion.Version.ToString(), Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE"), (isPerMachine) ? Constants.PerMachineInstallation : Constants.PerUserInstallation);
         }
 
         public static NorvaViaFedRampClientInfo Create(INorvaViaEnvironment environment, IConfigurationManagerWrapper configurationManagerWrapper)
         {
-            string clientId = "YOUR_CLIENT_ID";
-            string clientSecret = "YOUR_CLIENT_SECRET";
+            string clientId = Constants.ClientId;
+            string clientSecret = Constants.ClientSecret;
             Hashtable apiV2Config = configurationManagerWrapper.GetSection("api/v2");
 
             if (!string.IsNullOrEmpty((string)apiV2Config["clientId"]))
