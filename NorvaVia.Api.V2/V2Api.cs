@@ -338,9 +338,9 @@ namespace NorvaVia.Api.V2
                 {
                     var webException = aggregateException.InnerException as WebException;
 
-                    // In spite of its name, this holds the text of the error body. It stays empty
+                    // This holds the text of the error body. It stays empty
                     // when there is no response or the body cannot be read.
-                    var streamReader = string.Empty;
+                    var errorBody = string.Empty;
 
                     if (webException.Response != null)
                     {
@@ -349,20 +349,20 @@ namespace NorvaVia.Api.V2
                             using (var readStream = new StreamReader(webException.Response.GetResponseStream()))
                             {
                                 // Disposing the reader also closes the response stream.
-                                streamReader = readStream.ReadToEnd();
+                                errorBody = readStream.ReadToEnd();
                             }
                         }
                         catch (NotSupportedException)
                         {
                             // A response whose stream cannot be read is treated like one with no
                             // body.
-                            streamReader = string.Empty;
+                            errorBody = string.Empty;
                         }
                     }
 
                     // The body may be empty or not the expected JSON, so milarenExceptionObject can be
                     // null, and each use below checks it first.
-                    var milarenExceptionObject = JsonConvert.DeserializeObject<MilarenExceptionObject>(streamReader);
+                    var milarenExceptionObject = JsonConvert.DeserializeObject<MilarenExceptionObject>(errorBody);
                     // The cast gives null when the exception carries no response, and the mapping
                     // is then skipped.
                     var httpWebResponse = (HttpWebResponse)webException.Response;
