@@ -161,7 +161,7 @@ namespace NorvaVia.Api.V2
                 {
                     // Errors that reach here from the preflight are anything except a 409 name
                     // conflict, which PreflightNewCopy absorbs itself. For a 403, three known
-                    // codes get their own results and any other 403 code gives GeneralFailure.
+                    // codes get their own results and any other 403 code gives Forbidden.
                     if (milarenException.MilarenExceptionObject.Status == 403)
                     {
                         if (milarenException.MilarenExceptionObject.Code == AccessDeniedInsufficientPermissions)
@@ -209,7 +209,7 @@ namespace NorvaVia.Api.V2
                         }
                     }
 
-                    // Any 401 maps to WrongAuthToken whatever its code, and that includes the 401
+                    // Any 401 maps to Unauthorized whatever its code, and that includes the 401
                     // that PreflightNewCopy builds itself when the preflight response is
                     // Unauthorized. Other statuses are wrapped and thrown.
                     if (milarenException.MilarenExceptionObject.Status == 401)
@@ -250,7 +250,7 @@ namespace NorvaVia.Api.V2
                         else
                         {
                             // Upload errors map a little differently from preflight errors. A 403
-                            // has no file-size branch, so that code gives GeneralFailure. A 400
+                            // has no file-size branch, so that code gives Forbidden. A 400
                             // maps bad_digest, not the name-too-long code. A 401 is wrapped and
                             // thrown rather than returned.
                             if (e.MilarenExceptionObject.Status == 403)
@@ -386,7 +386,7 @@ namespace NorvaVia.Api.V2
                                 }
                             // A 403 with the locked or permissions code gets its own result. Any
                             // other code, or a body that would not parse, gives the general
-                            // INTERNAL_ACCESS_DENIED.
+                            // Forbidden.
                             case HttpStatusCode.Forbidden:
                                 if (milarenExceptionObject != null)
                                 {
@@ -445,7 +445,7 @@ namespace NorvaVia.Api.V2
             }
 
             // An Unauthorized response is reported without any exception. A null or otherwise
-            // unsuccessful response falls to GeneralFailure.
+            // unsuccessful response falls to Forbidden.
             if ((success != null) && (success.StatusCode == System.Net.HttpStatusCode.Unauthorized))
             {
                 return UploadNewVersionResult.Unauthorized;
@@ -609,7 +609,7 @@ namespace NorvaVia.Api.V2
                 }
 
                 // An Unauthorized response becomes a MilarenException with status 401, so NewCopy's
-                // catch returns WrongAuthToken; any other unsuccessful response becomes one with its
+                // catch returns Unauthorized; any other unsuccessful response becomes one with its
                 // own status, for NewCopy's catch to map. After a caught conflict, success is still
                 // null, so the loop runs again.
                 if ((success != null) && (success.StatusCode == System.Net.HttpStatusCode.Unauthorized))
