@@ -122,7 +122,7 @@ namespace Milaren.Desktop.DeviceId
                 switch(step)
                 {
                     case Steps.CLEAR_LOCAL_DATA:
-                        ClearLocalProperites();
+                        ClearLocalProperties();
                         break;
                     case Steps.GENERATE_DEVICEID_AND_DEVICEDATA:
                         SaveDeviceDataInRegistry(deviceData);
@@ -382,7 +382,7 @@ namespace Milaren.Desktop.DeviceId
             GENERATE_DEVICEID_AND_DEVICEDATA,
             CLEAR_LOCAL_DATA
         }
-        private List<Steps> RestoreAndValidateGlobalProperites(DeviceData currentDeviceData)
+        private List<Steps> RestoreAndValidateGlobalProperties(DeviceData currentDeviceData)
         {
             var restoredGlobalDeviceId                  = RestoreGlobalDeviceId();
             var maybeRestoredGlobalDeviceData           = RestoreGlobalDeviceData();
@@ -433,7 +433,7 @@ namespace Milaren.Desktop.DeviceId
             return null;
         }
 
-        private List<Steps> RestoreAndValidateLocalProperites(DeviceData currentDeviceData)
+        private List<Steps> RestoreAndValidateLocalProperties(DeviceData currentDeviceData)
         {
             var restoredLocalDeviceId                   = RestoreLocalDeviceId();
             var maybeRestoredLocalDeviceData            = RestoreLocalDeviceData();
@@ -454,7 +454,7 @@ namespace Milaren.Desktop.DeviceId
 
         private List<Steps> RestoreAndValidate(DeviceData currentDeviceData)
         {
-            var maybeResult                             = RestoreAndValidateGlobalProperites(currentDeviceData);
+            var maybeResult                             = RestoreAndValidateGlobalProperties(currentDeviceData);
             if (maybeResult is not null)
             {
                 return maybeResult;
@@ -467,7 +467,7 @@ namespace Milaren.Desktop.DeviceId
                     Steps.GENERATE_DEVICEID_AND_DEVICEDATA
                 };
             }
-            var maybeLocalResult                        = RestoreAndValidateLocalProperites(currentDeviceData);
+            var maybeLocalResult                        = RestoreAndValidateLocalProperties(currentDeviceData);
             if (maybeLocalResult is not null)
             {
                 return maybeLocalResult;
@@ -479,7 +479,7 @@ namespace Milaren.Desktop.DeviceId
             };
         }
        
-        private void ClearLocalProperites()
+        private void ClearLocalProperties()
         {
             logger.Info("Clearing local properties");
             registryHandler.DeleteHKCURegistry(DeviceIdRegistryKeyName);
