@@ -52,9 +52,9 @@ namespace Milaren.Desktop.DeviceId
                 throw new RegistryFailure("Empty registry key specified");
             }
 
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+            using (RegistryKey hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
             {
-                using (RegistryKey registry = hklm.OpenSubKey(registryKey))
+                using (RegistryKey registry = hkcu.OpenSubKey(registryKey))
                 {
                     if (registry is null)
                     {
@@ -88,9 +88,9 @@ namespace Milaren.Desktop.DeviceId
 
         public virtual void SetHKCURegistryString(string value, string subKeyName, string keyName)
         {
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+            using (RegistryKey hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
             {
-                using (RegistryKey registry = hklm.CreateSubKey(subKeyName))
+                using (RegistryKey registry = hkcu.CreateSubKey(subKeyName))
                 {
                     registry.SetValue(keyName, value);
                 }
@@ -99,9 +99,9 @@ namespace Milaren.Desktop.DeviceId
 
         public virtual void DeleteHKCURegistry(string subKeyName)
         {
-            using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+            using (RegistryKey hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
             {
-                hklm.DeleteSubKeyTree(subKeyName, false);
+                hkcu.DeleteSubKeyTree(subKeyName, false);
             }
         }
     }
