@@ -21,9 +21,9 @@ namespace Milaren.Desktop.DeviceId
 
         public static string GetInstallationId(bool isPerMachine)
         {
-            var mOReg = new RegistryUtilities(isPerMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser);
+            var registryUtilities = new RegistryUtilities(isPerMachine ? RegistryHive.LocalMachine : RegistryHive.CurrentUser);
             string val;
-            if(mOReg.GetValue(MilarenToolsRegistryLocation, InstallationIdRegistryKey, out val))
+            if(registryUtilities.GetValue(MilarenToolsRegistryLocation, InstallationIdRegistryKey, out val))
             {
                 return val;
             }
