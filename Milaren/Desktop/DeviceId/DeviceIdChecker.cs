@@ -223,9 +223,8 @@ namespace Milaren.Desktop.DeviceId
         {
             try
             {
-                var restoredDeviceData = DeviceData.FromJsonString(registryHandler.ReadHKLMRegistryString(DeviceIdRegistryKeyName,
+                return DeviceData.FromJsonString(registryHandler.ReadHKLMRegistryString(DeviceIdRegistryKeyName,
                                                                        DeviceDataValueName));
-                return restoredDeviceData;
             }
             catch (DeviceIdCheckerRegistryHandler.RegistryFailure ex)
             {
@@ -246,9 +245,8 @@ namespace Milaren.Desktop.DeviceId
         {
             try
             {
-                var restoredDeviceData = DeviceData.FromJsonString(registryHandler.ReadHKCURegistryString(DeviceIdRegistryKeyName,
+                return DeviceData.FromJsonString(registryHandler.ReadHKCURegistryString(DeviceIdRegistryKeyName,
                                                                        DeviceDataValueName));
-                return restoredDeviceData;
             }
             catch (DeviceIdCheckerRegistryHandler.RegistryFailure ex)
             {
@@ -297,8 +295,7 @@ namespace Milaren.Desktop.DeviceId
             logger.Info("Generating new DeviceId.");
             try
             {                
-                Guid tempGuid = Guid.NewGuid();
-                newDeviceId = tempGuid.ToString().ToLower();
+                newDeviceId = Guid.NewGuid().ToString().ToLower();
                 if (runAsRoot)
                 {
                     registryHandler.SetHKLMRegistryString(newDeviceId, DeviceIdRegistryKeyName, DeviceIdValueName);
