@@ -31,7 +31,7 @@ namespace Solnoto
             // Increase/Infinite time when sending file data - No impact when sending json data.
             if (webRequest.GetType() == typeof(HttpWebRequest))
             {
-                ((HttpWebRequest)webRequest).Timeout = -1;
+                ((HttpWebRequest)webRequest).Timeout = System.Threading.Timeout.Infinite;
             }
 
             return webRequest;

@@ -158,7 +158,7 @@ namespace Milaren.Desktop.DeviceId
                 {
                     try
                     {
-                        gotHandle = globalMutex.WaitOne(-1, false);
+                        gotHandle = globalMutex.WaitOne(Timeout.Infinite, false);
                         if (!gotHandle)
                         {
                             logger.Error("Failed to get global mutex handle.");
