@@ -122,7 +122,7 @@ namespace Milaren.Desktop.DeviceId
                 switch(step)
                 {
                     case Steps.CLEAR_LOCAL_DATA:
-                        ClearLocalProperites();
+                        ClearLocalProperties();
                         break;
                     case Steps.GENERATE_DEVICEID_AND_DEVICEDATA:
                         SaveDeviceDataInRegistry(deviceData);
@@ -158,7 +158,7 @@ namespace Milaren.Desktop.DeviceId
                 {
                     try
                     {
-                        gotHandle = globalMutex.WaitOne(-1, false);
+                        gotHandle = globalMutex.WaitOne(Timeout.Infinite, false);
                         if (!gotHandle)
                         {
                             logger.Error("Failed to get global mutex handle.");
@@ -223,9 +223,8 @@ namespace Milaren.Desktop.DeviceId
         {
             try
             {
-                var restoredDeviceData = DeviceData.FromJsonString(registryHandler.ReadHKLMRegistryString(DeviceIdRegistryKeyName,
+                return DeviceData.FromJsonString(registryHandler.ReadHKLMRegistryString(DeviceIdRegistryKeyName,
                                                                        DeviceDataValueName));
-                return restoredDeviceData;
             }
             catch (DeviceIdCheckerRegistryHandler.RegistryFailure ex)
             {
@@ -246,9 +245,8 @@ namespace Milaren.Desktop.DeviceId
         {
             try
             {
-                var restoredDeviceData = DeviceData.FromJsonString(registryHandler.ReadHKCURegistryString(DeviceIdRegistryKeyName,
+                return DeviceData.FromJsonString(registryHandler.ReadHKCURegistryString(DeviceIdRegistryKeyName,
                                                                        DeviceDataValueName));
-                return restoredDeviceData;
             }
             catch (DeviceIdCheckerRegistryHandler.RegistryFailure ex)
             {
@@ -297,8 +295,7 @@ namespace Milaren.Desktop.DeviceId
             logger.Info("Generating new DeviceId.");
             try
             {                
-                Guid tempGuid = Guid.NewGuid();
-                newDeviceId = tempGuid.ToString().ToLower();
+                newDeviceId = Guid.NewGuid().ToString().ToLower();
                 if (runAsRoot)
                 {
                     registryHandler.SetHKLMRegistryString(newDeviceId, DeviceIdRegistryKeyName, DeviceIdValueName);
@@ -382,7 +379,7 @@ namespace Milaren.Desktop.DeviceId
             GENERATE_DEVICEID_AND_DEVICEDATA,
             CLEAR_LOCAL_DATA
         }
-        private List<Steps> RestoreAndValidateGlobalProperites(DeviceData currentDeviceData)
+        private List<Steps> RestoreAndValidateGlobalProperties(DeviceData currentDeviceData)
         {
             var restoredGlobalDeviceId                  = RestoreGlobalDeviceId();
             var maybeRestoredGlobalDeviceData           = RestoreGlobalDeviceData();
@@ -433,7 +430,7 @@ namespace Milaren.Desktop.DeviceId
             return null;
         }
 
-        private List<Steps> RestoreAndValidateLocalProperites(DeviceData currentDeviceData)
+        private List<Steps> RestoreAndValidateLocalProperties(DeviceData currentDeviceData)
         {
             var restoredLocalDeviceId                   = RestoreLocalDeviceId();
             var maybeRestoredLocalDeviceData            = RestoreLocalDeviceData();
@@ -454,7 +451,7 @@ namespace Milaren.Desktop.DeviceId
 
         private List<Steps> RestoreAndValidate(DeviceData currentDeviceData)
         {
-            var maybeResult                             = RestoreAndValidateGlobalProperites(currentDeviceData);
+            var maybeResult                             = RestoreAndValidateGlobalProperties(currentDeviceData);
             if (maybeResult is not null)
             {
                 return maybeResult;
@@ -467,7 +464,7 @@ namespace Milaren.Desktop.DeviceId
                     Steps.GENERATE_DEVICEID_AND_DEVICEDATA
                 };
             }
-            var maybeLocalResult                        = RestoreAndValidateLocalProperites(currentDeviceData);
+            var maybeLocalResult                        = RestoreAndValidateLocalProperties(currentDeviceData);
             if (maybeLocalResult is not null)
             {
                 return maybeLocalResult;
@@ -479,7 +476,7 @@ namespace Milaren.Desktop.DeviceId
             };
         }
        
-        private void ClearLocalProperites()
+        private void ClearLocalProperties()
         {
             logger.Info("Clearing local properties");
             registryHandler.DeleteHKCURegistry(DeviceIdRegistryKeyName);
