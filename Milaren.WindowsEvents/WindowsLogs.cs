@@ -79,12 +79,12 @@ namespace Milaren.WindowsEvents
 
             var queryXpath = BuildLogQuery(logLevel, logSources, from);
 
-            var queryString = new EventLogQuery(EventLogStoreDescriptions[logStore], PathType.LogName, queryXpath) { ReverseDirection = true };
+            var eventLogQuery = new EventLogQuery(EventLogStoreDescriptions[logStore], PathType.LogName, queryXpath) { ReverseDirection = true };
 
             EventLogReader logReader;
             try
             {
-                logReader = new EventLogReader(eventQuery: queryString);
+                logReader = new EventLogReader(eventQuery: eventLogQuery);
             }
             catch (EventLogNotFoundException)
             {
