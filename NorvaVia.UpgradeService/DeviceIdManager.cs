@@ -41,8 +41,7 @@ namespace NorvaVia.UpgradeService
         /// </summary>
         public virtual void RunDeviceIdChecker()
         {
-            var loggerClass = new DeviceIdCheckerLoggerImpl();
-            this.deviceIdChecker = new DeviceIdChecker(loggerClass, isPerMachine);
+            this.deviceIdChecker = new DeviceIdChecker(new DeviceIdCheckerLoggerImpl(), isPerMachine);
             this.deviceIdChecker.CheckDeviceId();
         }
 
